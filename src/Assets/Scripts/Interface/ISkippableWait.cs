@@ -1,0 +1,8 @@
+using UnityEngine;
+
+public interface ISkippableWait
+{
+    bool IsSkippableWait();
+
+    bool OnPressNext();
+}

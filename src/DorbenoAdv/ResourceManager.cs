@@ -1,0 +1,100 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Linq;
+using UnityEngine;
+
+public class ResourceManager : MonoBehaviour
+{
+	static ResourceManager instance;
+
+	GameResourceList gameResourceList;
+	AssetBundle[] resourceAssetBundles;
+
+	bool isInitialized = false;
+	public static bool IsInitialized
+	{
+		get { return instance.isInitialized; }
+	}
+
+
+	void Awake()
+	{
+		instance = this;
+	}
+
+	IEnumerator Start()
+	{
+		string basePath = Application.streamingAssetsPath + "/GameResources/";
+		{
+			string baseFileName =
+#if UNITY_IOS
+				"iOS";
+#else
+				"Android";
+#endif
+			var ab = AssetBundle.LoadFromFileAsync(basePath + baseFileName);
+			while (!ab.isDone)
+			{
+				yield return null;
+			}
+
+			var manifest = ab.assetBundle.LoadAsset<AssetBundleManifest>("AssetBundleManifest");
+			var allAbPaths = manifest.GetAllAssetBundles();
+			var abReqList = new List<AssetBundleCreateRequest>();
+			foreach (var abPath in allAbPaths)
+			{
+				var abReq = AssetBundle.LoadFromFileAsync(basePath + abPath);
+				abReqList.Add(abReq);
+			}
+			while (abReqList.Any((req) => !req.isDone))
+			{
+				yield return null;
+			}
+
+			resourceAssetBundles = abReqList.Select((req) => req.assetBundle).ToArray();
+		}
+
+		{
+			var gameResourceListReq = resourceAssetBundles.First((rab) => rab.name.Equals("gameresources")).LoadAssetAsync<GameResourceList>("GameResourceList");
+			while (!gameResourceListReq.isDone)
+			{
+				yield return null;
+			}
+			gameResourceList = gameResourceListReq.asset as GameResourceList;
+		}
+
+		isInitialized = true;
+	}
+
+
+	public static Sprite LoadSprite(string name)
+	{
+		var sprite = instance.gameResourceList.LoadSprite(instance.resourceAssetBundles, name);
+		return sprite;
+	}
+
+	public static DecalSpriteSetting[] GetAllDecalSpriteSettings()
+	{
+		var setting = instance.gameResourceList.LoadAllDecalSpriteSetting(instance.resourceAssetBundles);
+		return setting;
+	}
+
+	public static GameObject LoadAnimation(string name)
+	{
+		var anim = instance.gameResourceList.LoadAnimation(instance.resourceAssetBundles, name);
+		return anim;
+	}
+
+	public static AudioClip LoadAudioSource(string name)
+	{
+		var sound = instance.gameResourceList.LoadAudioSource(instance.resourceAssetBundles, name);
+		return sound;
+	}
+
+	public static byte[] LoadScriptData(string name)
+	{
+		var scriptData = instance.gameResourceList.LoadScriptData(instance.resourceAssetBundles, name);
+		return scriptData;
+	}
+}
