@@ -44,7 +44,7 @@ public class SoundManager : MonoBehaviour
 		soundList = new Dictionary<string, AudioClip> ();
 	}
 
-	public void PlayBGM (int channel, string bgm, int volume, int count)
+	public void PlayBGM (int channel, string bgm, int volume = 128, int count = 0)
 	{
 		if (channel < 0 || channel >= bgmChannels.Length) {
 			return;

@@ -623,7 +623,7 @@ public class GameMainContoller : MonoBehaviour {
 	public void PlayMovie(string movie, bool skippable) {
 		Handheld.PlayFullScreenMovie(movie + ".mp4", Color.black, skippable ? FullScreenMovieControlMode.CancelOnInput : FullScreenMovieControlMode.Hidden);
 	}
-	public void SetWait(int count, bool skippable) {
+	public void SetWait(int count, bool skippable = true) {
 		SetWait((float)count / 1000f, skippable);
 	}
 	public void SetWait(float count, bool skippable) {

@@ -161,9 +161,9 @@ public class ScriptController : MonoBehaviour, pvm.PVMExternalFunction
         return ret;
     }
 
-    public void executeExternalFunction (pvm.Pvm vm, int id)
+    public void executeExternalFunction (pvm.Pvm vm, int functionId)
 	{
-		switch((FUNCTION_ID)id)
+		switch((FUNCTION_ID)functionId)
 		{
 			case FUNCTION_ID.API_MESSAGE:
 			{
@@ -171,7 +171,7 @@ public class ScriptController : MonoBehaviour, pvm.PVMExternalFunction
 				string namestring = vm.getConstantString (name);
 				int text = vm.pop ();
 				string textstring = vm.getConstantString (text);		
-				gameMainController.SetMessage (textstring, namestring, currentScriptData.scriptName, name);
+				gameMainController.SetMessage (namestring, textstring, currentScriptData.scriptName, text);
 				vm.irq (4);
 			}
 			break;
