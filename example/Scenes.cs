@@ -38,6 +38,14 @@ public static class Scenes
         return Node(name, parent, w, h, x, y).AddComponent<T>();
     }
 
+    /// <summary>An object of the world (not of the UI), with a plain Transform.</summary>
+    static T Obj<T>(string name, Transform parent) where T : Component
+    {
+        var go = new GameObject(name);
+        go.transform.SetParent(parent);
+        return go.AddComponent<T>();
+    }
+
     static CanvasGroup Group(string name, Transform parent, float alpha)
     {
         var group = Node<CanvasGroup>(name, parent);
@@ -231,23 +239,24 @@ public static class Scenes
             image.enabled = false;
             return image;
         }).ToArray();
-        var sprites = Node("Sprites", root.transform, 0, 0).transform;
+        var sprites = new GameObject("Sprites").transform;
+        sprites.SetParent(root.transform);
         game.spriteObjects = Enumerable.Range(0, 8).Select(i =>
         {
-            var sprite = Node<SpriteObject>("Sprite" + i, sprites, 0, 0);
-            sprite.shakeObject = Node<ShakeObject>("Sprite" + i + "Shake", sprite.transform, 0, 0);
+            var sprite = Obj<SpriteObject>("Sprite" + i, sprites);
+            sprite.shakeObject = Obj<ShakeObject>("Sprite" + i + "Shake", sprite.transform);
             sprite.shakeObject.targetTransform = sprite.shakeObject.transform;
-            sprite.spriteRenderer = Node<SpriteRenderer>("Sprite" + i + "Image", sprite.shakeObject.transform, 0, 0);
+            sprite.spriteRenderer = Obj<SpriteRenderer>("Sprite" + i + "Image", sprite.shakeObject.transform);
             sprite.decalMaterial = new Material();
             sprite.crossDecalMaterial = new Material();
             return sprite;
         }).ToArray();
         game.animationObjects = Enumerable.Range(0, 4).Select(i =>
         {
-            return Node<AnimationObject>("Animation" + i, sprites, 0, 0);
+            return Obj<AnimationObject>("Animation" + i, sprites);
         }).ToArray();
-        game.film = Node<Film>("Film", root.transform, 0, 0);
-        game.film.sprite = Node<SpriteRenderer>("FilmImage", game.film.transform, 0, 0);
+        game.film = Obj<Film>("Film", root.transform);
+        game.film.sprite = Obj<SpriteRenderer>("FilmImage", game.film.transform);
         game.film.sprite.sprite = ResourceManager.LoadSprite("film");
 
         // メニューで左右に送るページ: メイン, ログ, セーブ, ロード, 設定

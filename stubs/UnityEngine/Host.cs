@@ -114,7 +114,7 @@ namespace UnityEngine
             c.stack.Push(routine);
             coroutines.Add(c);
             Resume(c);
-            return c;
+            return c.done ? null : c;   // as Unity: a coroutine that ends before its first yield gives no Coroutine
         }
 
         internal static void StopCoroutines(Object o)

@@ -666,11 +666,11 @@ public class GameMainContoller : MonoBehaviour {
 		foreach (SpriteObject spriteObject in spriteObjects.Where(s => !reservedSpriteObjects.Contains(s))) {
 			spriteObject.Release();
 		}
-		spriteObjectDictionary.Clear();
+		spriteObjectDictionary = spriteObjectDictionary.Where(p => reservedSpriteObjects.Contains(p.Value)).ToDictionary(p => p.Key, p => p.Value);
 		foreach (AnimationObject animationObject in animationObjects.Where(s => !reservedAnimationObjects.Contains(s))) {
 			animationObject.ClearObject();
 		}
-		animationObjectDictionary.Clear();
+		animationObjectDictionary = animationObjectDictionary.Where(p => reservedAnimationObjects.Contains(p.Value)).ToDictionary(p => p.Key, p => p.Value);
 		Resources.UnloadUnusedAssets();
 	}
 
