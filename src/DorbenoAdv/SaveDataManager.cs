@@ -164,6 +164,7 @@ public class SaveDataManager : MonoBehaviour
 		}
 
 		SoundManager.Instance.Save(bw);
+		FlagManager.Instance.SaveLocal(bw);
 		controller.Save(bw);
 
 		SaveEnd();
@@ -190,6 +191,7 @@ public class SaveDataManager : MonoBehaviour
 		}
 
 		SoundManager.Instance.Load(br);
+		FlagManager.Instance.LoadLocal(br);
 		controller.Load(br);
 
 		LoadEnd();

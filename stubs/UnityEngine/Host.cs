@@ -81,16 +81,20 @@ namespace UnityEngine
             for (int i = 0, n = Mathf.CeilToInt(seconds / FrameTime - 0.001f); i < n; i++) Step();
         }
 
+        static readonly Dictionary<(Type, string), MethodInfo> messages = new Dictionary<(Type, string), MethodInfo>();
+
         static object Call(MonoBehaviour m, string method)
         {
-            for (var t = m.GetType(); t != typeof(MonoBehaviour); t = t.BaseType)
+            var key = (m.GetType(), method);
+            if (!messages.TryGetValue(key, out var mi))
             {
-                var mi = t.GetMethod(method, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly, null, Type.EmptyTypes, null);
-                if (mi == null) continue;
-                try { return mi.Invoke(m, null); }
-                catch (TargetInvocationException e) { Debug.LogException(e.InnerException); return null; }
+                for (var t = key.Item1; mi == null && t != typeof(MonoBehaviour); t = t.BaseType)
+                    mi = t.GetMethod(method, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly, null, Type.EmptyTypes, null);
+                messages[key] = mi;
             }
-            return null;
+            if (mi == null) return null;
+            try { return mi.Invoke(m, null); }
+            catch (TargetInvocationException e) { Debug.LogException(e.InnerException); return null; }
         }
 
         internal static void Awaken(GameObject go)

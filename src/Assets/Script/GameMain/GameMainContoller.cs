@@ -83,6 +83,7 @@ public class GameMainContoller : MonoBehaviour {
 		}
 
 		if (StateManager.Instance.mode == StateManager.MODE.DEFAULT) {
+			FlagManager.Instance.InitializeLocalData();
 			scriptController.LoadScriptData(StateManager.Instance.startScript, false);
 		} else if (StateManager.Instance.mode == StateManager.MODE.LOAD) {
 			SaveDataManager.Instance.LoadLocalData(StateManager.Instance.loadSlotId, this);
