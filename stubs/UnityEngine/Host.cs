@@ -211,7 +211,8 @@ namespace UnityEngine
                 else if (c is Graphic graphic)
                 {
                     float a = alpha * graphic.color.a * graphic.canvasRenderer.GetAlpha();
-                    var tex = graphic is RawImage raw ? raw.texture?.name : (graphic as Image)?.sprite?.name;
+                    var t = graphic is RawImage raw ? raw.texture : (graphic as Image)?.sprite?.texture;
+                    var tex = t == null ? null : t.name.Length > 0 ? t.name : t.width + "x" + t.height;
                     if (a > 0.001f) line = (graphic is RawImage ? "RawImage " : "Image ") + go.name + " " + (tex ?? "-") + " at " + Pos(go.transform.position) + ColorNote(graphic.color, a);
                 }
                 else if (c is SpriteRenderer sr && sr.enabled && sr.sprite != null && sr.color.a * alpha > 0.001f)
@@ -226,7 +227,7 @@ namespace UnityEngine
             foreach (var child in go.transform.children.ToArray()) Render(child.gameObject, alpha, sb);
         }
 
-        // ScrollRectのviewportの外にある項目は映らない
+        // 横に並んだScrollRectの項目(ページ)は, viewportの外にあれば映らない
         static bool Clipped(GameObject go)
         {
             var parent = go.transform.parent;
@@ -234,9 +235,8 @@ namespace UnityEngine
             if (scroll == null || scroll.content != parent || scroll.viewport == null) return false;
             var rt = go.transform as RectTransform;
             if (rt == null) return false;
-            Vector2 p = rt.localPosition + parent.localPosition;
-            Vector2 half = (rt.sizeDelta + scroll.viewport.sizeDelta) / 2f;
-            return Mathf.Abs(p.x) >= half.x - 0.5f || Mathf.Abs(p.y) >= half.y - 0.5f;
+            Vector3 p = rt.localPosition + parent.localPosition;
+            return Mathf.Abs(p.x) >= (rt.sizeDelta.x + scroll.viewport.sizeDelta.x) / 2f - 0.5f;
         }
 
         static string F(float f) { return f.ToString("0.##", CultureInfo.InvariantCulture); }
