@@ -41,14 +41,14 @@ namespace UnityEngine
         /// <summary>Reads what EncodeToJPG wrote, or the size of a PNG (its pixels stay blank).</summary>
         public bool LoadImage(byte[] data, bool markNonReadable = false)
         {
-            if (data == null || data.Length < 24) return false;
+            if (data == null || data.Length < 12) return false;
             if (Encoding.ASCII.GetString(data, 0, 4) == StandInJpg)
             {
                 Resize(BitConverter.ToInt32(data, 4), BitConverter.ToInt32(data, 8));
                 for (int i = 0; i < pixels.Length; i++) pixels[i] = new Color32(data[12 + i * 3], data[13 + i * 3], data[14 + i * 3], 255);
                 return true;
             }
-            if (data[1] != 'P' || data[2] != 'N' || data[3] != 'G') return false;
+            if (data.Length < 24 || data[1] != 'P' || data[2] != 'N' || data[3] != 'G') return false;
             Resize(BigEndian(data, 16), BigEndian(data, 20));
             return true;
         }
