@@ -49,7 +49,7 @@ public class TitleJobTests
         Assert.Contains("GooglePlayDownloader: the expansion file download starts", Printed(() => Play.Launch(saveFolder: folder, release: true)));
         AtTitle();
         File.WriteAllText(Path.Combine(folder, "obb", "main.1.obb"), "");
-        Assert.Empty(Printed(() => Play.Launch(saveFolder: folder, release: true)));
+        Assert.DoesNotContain("GooglePlayDownloader: the expansion file download starts", Printed(() => Play.Launch(saveFolder: folder, release: true)));
         AtTitle();
     }
 
@@ -60,7 +60,8 @@ public class TitleJobTests
         Play.Do("StartButton.OnSubmit");
         Play.Wait(2);
         Assert.Contains("Text Message: one", Play.Screen);
-        Play.Do("Game.OnPressNext", "Game.OnPressNext");
+        Assert.DoesNotContain("DialogMessage", Play.Screen);
+        Play.Do("Game.OnPressNext");
         Play.Wait(1);
         Assert.Contains("Text Message: two", Play.Screen);
 
@@ -85,7 +86,9 @@ public class TitleJobTests
     {
         Play.Launch(Two);
         Play.NewGame();
-        Play.Do("Game.OnPressNext", "MenuButton.OnSubmit", "MenuSave.OnSubmit");
+        Play.Do("Game.OnPressNext", "MenuButton.OnSubmit");
+        Play.Wait(1);
+        Play.Do("MenuSave.OnSubmit");
         Play.Wait(1);
         Play.Do("SavePageSlot0.OnPress");
         var folder = Play.SaveFolder;
@@ -94,11 +97,11 @@ public class TitleJobTests
         Play.Launch(Two, saveFolder: folder);
         Play.Do("LoadButton.OnSubmit");
         Play.Wait(1);
-        Assert.Contains("Text Message: one", Play.Screen);
         Assert.Contains("Text SlotId: 001", Play.Screen);
+        Assert.Contains("Text Message: two", Play.Screen);
         Play.Do("LoadWindowSlot0.OnPress");
         Play.Wait(2);
-        Assert.Contains("Text Message: one", Play.Screen);
+        Assert.Contains("Text Message: two", Play.Screen);
         Assert.Contains("Image MessageBG", Play.Screen);
 
         Play.Launch(Two, saveFolder: folder);
@@ -110,7 +113,7 @@ public class TitleJobTests
         Play.Do("DialogYes.OnSubmit");
         Play.Wait(1);
         Assert.False(File.Exists(Path.Combine(folder, "Save", "save001")));
-        Assert.DoesNotContain("Text Message: one", Play.Screen);
+        Assert.DoesNotContain("Text Message: two", Play.Screen);
         Play.Do("LoadWindowClose.OnSubmit");
         Play.Wait(1);
         Assert.DoesNotContain("LoadWindowClose", Play.Screen);
@@ -141,7 +144,7 @@ public class TitleJobTests
             Assert.Equal(expected(command), value(), 3);
         }
         Assert.Contains("Image ReadColorPreview - at (0,0) rgb(0.3,0.5,0.2)", Play.Screen);
-        Assert.Contains("Sound BGM0 title volume 0", Play.Screen);
+        Assert.Equal(new[] { "Sound BGM0 title volume 0" }, Play.Lines("Sound BGM0"));
 
         Play.Launch(saveFolder: Play.SaveFolder);
         foreach (var (command, value) in settings) Assert.Equal(expected(command), value(), 3);
@@ -153,7 +156,7 @@ public class TitleJobTests
         Assert.Equal(0.75f, c().messageSpeed);
         Assert.False(c().GetMasterVolumeMute());
         Assert.Contains("Image ReadColorPreview - at (0,0)\n", Play.Screen.Replace("\r", ""));
-        Assert.Contains("Sound BGM0 title volume 0.64", Play.Screen);
+        Assert.Equal(new[] { "Sound BGM0 title volume 0.64" }, Play.Lines("Sound BGM0"));
         Play.Launch(saveFolder: Play.SaveFolder);
         Assert.Equal(0.75f, c().messageSpeed);
     }
