@@ -92,10 +92,10 @@ public class PvmTests {
 
   [Fact]
   public void JmpForwardAndLoopBackward() {
-    // 1, skip "100", then count 3 down to 0 in a loop
+    // 1, skip "100", then count up from 0 while the count is < 3
     var c = new Asm.Code().Push(1).Jmp("skip").Push(100).Label("skip")
-      .Push(3).Label("top").Push(1).Op(Asm.SUB).Dup().Jnz("top").End();
-    AssertStack(RunToEnd(c), 1, 0);
+      .Push(0).Label("top").Push(1).Op(Asm.ADD).Dup().Push(3).Op(Asm.LT).Jnz("top").End();
+    AssertStack(RunToEnd(c), 1, 3);
   }
 
   [Fact]
