@@ -206,7 +206,7 @@ public class SoundManager : MonoBehaviour
 	{
 		bgmMaxVolumes [channel] = volume;
 
-		float fromVolume = bgmChannels [channel].volume;
+		float fromVolume = bgmVolumes [channel];
 		float toVolume = volume / 128f;
 		float fadeCount = count / 1000f;
 		float startTime = Time.time;
@@ -215,6 +215,7 @@ public class SoundManager : MonoBehaviour
 			_SetBGMVolume (channel, Mathf.Lerp (fromVolume, toVolume, (Time.time - startTime) / fadeCount) * ConfigManager.Instance.GetBGMVolume ());
 			yield return null;
 		}
+		_SetBGMVolume (channel, toVolume * ConfigManager.Instance.GetBGMVolume ());
 	}
 
 	public void ChangeConfigBGMVolume ()

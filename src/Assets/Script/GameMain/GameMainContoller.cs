@@ -398,7 +398,7 @@ public class GameMainContoller : MonoBehaviour {
 		data.alreadyRead = alreadyRead;
 
 		messageWindow.SetMessage(data);
-		logWindow.AddLog(data);
+		logWindow.AddLog(new MessageData { name = data.name, message = data.message, alreadyRead = data.alreadyRead });
 		WaitForInput();
 	}
 	public void AddMessage(string message, string scriptName, int messageId) {
@@ -418,7 +418,7 @@ public class GameMainContoller : MonoBehaviour {
 
 		message = Utility.ApplyRules(message);
 		messageWindow.AddMessage(message);
-		logWindow.UpdateLogWindow();
+		logWindow.AddLogMessage(message);
 		WaitForInput();
 	}
 	public void ClearMessage() {
