@@ -44,7 +44,8 @@ public class InfiniteScroll : MonoBehaviour
     public void ForceUpdate()
     {
         var content = transform as RectTransform;
-        int first = Mathf.Max(0, (int)(content.anchoredPosition.y / itemScale));
+        var viewport = GetComponentInParent<ScrollRect>().viewport;
+        int first = Mathf.Max(0, (int)(((content.sizeDelta.y - viewport.sizeDelta.y) / 2 + content.anchoredPosition.y) / itemScale));
         for (int i = 0; i < itemList.Count; i++)
         {
             itemList[i].anchoredPosition = new Vector2(0, content.sizeDelta.y / 2 - (first + i + 0.5f) * itemScale);

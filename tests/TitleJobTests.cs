@@ -137,13 +137,13 @@ public class TitleJobTests
         Play.Launch();
         Play.Do("ConfigButton.OnSubmit");
         Play.Wait(1);
-        Assert.Contains("Image ReadColorPreview - at (0,0)\n", Play.Screen.Replace("\r", ""));
+        Assert.Contains("Image ReadColorPreview - at (0,-360)\n", Play.Screen.Replace("\r", ""));
         foreach (var (command, value) in settings)
         {
             Play.Do(command);
             Assert.Equal(expected(command), value(), 3);
         }
-        Assert.Contains("Image ReadColorPreview - at (0,0) rgb(0.3,0.5,0.2)", Play.Screen);
+        Assert.Contains("Image ReadColorPreview - at (0,-360) rgb(0.3,0.5,0.2)", Play.Screen);
         Assert.Equal(new[] { "Sound BGM0 title volume 0" }, Play.Lines("Sound BGM0"));
 
         Play.Launch(saveFolder: Play.SaveFolder);
@@ -155,7 +155,7 @@ public class TitleJobTests
         Play.Do("ConfigWindowInitialize.OnSubmit");
         Assert.Equal(0.75f, c().messageSpeed);
         Assert.False(c().GetMasterVolumeMute());
-        Assert.Contains("Image ReadColorPreview - at (0,0)\n", Play.Screen.Replace("\r", ""));
+        Assert.Contains("Image ReadColorPreview - at (0,-360)\n", Play.Screen.Replace("\r", ""));
         Assert.Equal(new[] { "Sound BGM0 title volume 0.64" }, Play.Lines("Sound BGM0"));
         Play.Launch(saveFolder: Play.SaveFolder);
         Assert.Equal(0.75f, c().messageSpeed);

@@ -326,8 +326,8 @@ namespace UnityEngine.UI
         /// <summary>1 shows the top of the content, 0 the bottom.</summary>
         public float verticalNormalizedPosition
         {
-            get { return Range <= 0 ? 1f : 1f - content.anchoredPosition.y / Range; }
-            set { var p = content.anchoredPosition; p.y = (1f - value) * Range; content.anchoredPosition = p; }
+            get { return Range <= 0 ? 1f : 0.5f - content.anchoredPosition.y / Range; }
+            set { var p = content.anchoredPosition; p.y = (0.5f - value) * Range; content.anchoredPosition = p; }
         }
 
         public virtual void OnBeginDrag(PointerEventData eventData) { }
