@@ -125,6 +125,17 @@ public class FlowJobTests
     }
 
     [Fact]
+    public void GlobalValuesSetAfterTheLastMessageAreKeptToo()
+    {
+        Play.Launch(L("MESSAGE 'm1' 'n'", "SETGLOBALFLAG 41 1", "STOREVALUETOGLOBALWORK 3 9", "end"));
+        Play.NewGame();
+        Next(3);
+        Play.Launch(null, null, Play.SaveFolder);
+        Assert.True(FlagManager.Instance.GetGlobalFlag(41));
+        Assert.Equal(9, FlagManager.Instance.LoadValueFromGlobalWork(3));
+    }
+
+    [Fact]
     public void CallScriptRunsSubAndComesBackAndTheEndGoesToTheTitle()
     {
         Play.Launch(L("MESSAGE 'm1' 'n'", "CALLSCRIPT 'sub'", "MESSAGE 'm2' 'n'", "end"), L("MESSAGE 's1' 'n'", "end"));

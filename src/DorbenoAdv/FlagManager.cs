@@ -62,6 +62,7 @@ public class FlagManager : MonoBehaviour
 	public void StoreValueToGlobalWork(int work, int value)
 	{
 		globalWork[work] = value;
+		SaveDataManager.Instance.RequestSaveGlobalData();
 	}
 
 	public int LoadValueFromGlobalWork(int work)
@@ -96,6 +97,7 @@ public class FlagManager : MonoBehaviour
 		{
 			globalFlag[flag / 32] &= ~(1 << (flag % 32));
 		}
+		SaveDataManager.Instance.RequestSaveGlobalData();
 	}
 
 	public bool GetGlobalFlag(int flag)
