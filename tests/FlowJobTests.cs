@@ -11,13 +11,6 @@ public class FlowJobTests
 
     static void Shows(string message) { Assert.Equal(new[] { "Text Message: " + message }, Play.Lines("Text Message:")); }
 
-    static void NewGameOverAutoSave()
-    {
-        Play.NewGame();
-        Play.Do("DialogNo.OnSubmit");
-        Play.Wait(2);
-    }
-
     [Fact]
     public void SoundPlaysIntroThenLoopStopsAndFollowsTheConfig()
     {
@@ -115,11 +108,11 @@ public class FlowJobTests
         Assert.True(FlagManager.Instance.GetLocalFlag(5));
         Assert.Equal(7, FlagManager.Instance.LoadValueFromLocalWork(2));
         Next(3);
-        NewGameOverAutoSave();
+        Play.StartAnswering("DialogNo");
         Shows("again");
         Assert.Equal(2, FlagManager.Instance.LoadValueFromGlobalWork(1));
         Play.Launch(main, null, Play.SaveFolder);
-        NewGameOverAutoSave();
+        Play.StartAnswering("DialogNo");
         Shows("again");
         Assert.Equal(3, FlagManager.Instance.LoadValueFromGlobalWork(1));
     }
@@ -197,7 +190,7 @@ public class FlowJobTests
         Shows("m2");
         // s1 is sub's message 0, as m1 is main's: read is kept per script
         Play.Launch(L("MESSAGE 'm1' 'n'", "MESSAGE 'm2' 'n'", "CALLSCRIPT 'sub'", "end"), L("MESSAGE 's1' 'n'", "MESSAGE 's2' 'n'", "end"), Play.SaveFolder);
-        NewGameOverAutoSave();
+        Play.StartAnswering("DialogNo");
         Play.Do("SkipToggle.isOn true");
         Play.Wait(2);
         Shows("s1");

@@ -210,10 +210,7 @@ public class MenuSaveJobTests
         Play.Do("Game.OnPressNext");
         Play.Wait(1);
         Play.Launch(choice, null, Play.SaveFolder);
-        Play.Do("StartButton.OnSubmit");
-        Play.Wait(1);
-        Play.Do("DialogYes.OnSubmit");
-        Play.Wait(3);
+        Play.StartAnswering("DialogYes");
         Assert.Contains("Text Choice1Text: 丘", Play.Screen);
         Play.Do("Choice1.OnPress");
         Play.Wait(2);
@@ -230,10 +227,7 @@ public class MenuSaveJobTests
         Play.Do("BGMVolume.value 5", "SEMute.isOn true", "WindowTransparency.value 5");
         Assert.Contains("Sound BGM0 bgm02 volume 0.4", Play.Lines("Sound BGM0"));
         Play.Launch(sound, null, Play.SaveFolder);
-        Play.Do("StartButton.OnSubmit");
-        Play.Wait(1);
-        Play.Do("DialogNo.OnSubmit");
-        Play.Wait(2);
+        Play.StartAnswering("DialogNo");
         Assert.Contains("Sound BGM0 bgm02 volume 0.4", Play.Lines("Sound BGM0"));
         Assert.Contains("Sound SE0 se02 volume 0", Play.Lines("Sound SE0"));
         Assert.Contains("Image MessageBG - at (0,-400) rgb(0,0,0) alpha 0.5", Play.Screen);

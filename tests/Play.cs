@@ -59,6 +59,15 @@ public static class Play
         Wait(2);
     }
 
+    /// <summary>Start on the title when an auto-save exists, answering the resume question (DialogYes or DialogNo).</summary>
+    public static void StartAnswering(string answer)
+    {
+        Do("StartButton.OnSubmit");
+        Wait(1);
+        Do(answer + ".OnSubmit");
+        Wait(3);
+    }
+
     public static string Screen { get { return Host.Render(); } }
 
     /// <summary>The lines of the screen that start with this (e.g. "Text Message").</summary>
