@@ -20,7 +20,7 @@ public static class Scenes
         Host.RegisterScene("GameMain", BuildGameMain);
     }
 
-    // ☆部品
+    // Parts
 
     static GameObject Node(string name, Transform parent, float w = Width, float h = Height, float x = 0, float y = 0)
     {
@@ -133,7 +133,7 @@ public static class Scenes
         return window;
     }
 
-    // ☆シーン
+    // Scenes
 
     static void BuildStartup()
     {
@@ -219,14 +219,14 @@ public static class Scenes
         game.scriptController = Node<ScriptController>("Script", root.transform, 0, 0);
         game.scriptController.gameMainController = game;
 
-        // 背景
+        // Background
         game.background = Node<Background>("Background", root.transform);
         game.background.shakeObject = Node<ShakeObject>("BGShake", game.background.transform);
         game.background.shakeObject.targetTransform = game.background.shakeObject.transform;
         game.background.images = new[] { "BG0", "BG1" }.Select(n => Node<RawImage>(n, game.background.shakeObject.transform)).ToArray();
         game.background.imagePositions = game.background.images.Select(i => i.rectTransform).ToArray();
 
-        // スプライトはカメラがRenderTextureに描き, シーン画像がそれを映す
+        // The camera draws the sprites into a RenderTexture, which the scene image shows
         game.spriteCanvas = Node<SpriteCanvas>("SpriteCanvas", root.transform, 0, 0);
         game.spriteCanvas.spriteCamera = Node<Camera>("SpriteCamera", game.spriteCanvas.transform, 0, 0);
         game.spriteCanvas.spriteCanvasTextures = new[] { new RenderTexture(360, 640, 24) { name = "SceneTexture0" }, new RenderTexture(360, 640, 24) { name = "SceneTexture1" } };
@@ -259,7 +259,7 @@ public static class Scenes
         game.film.sprite = Obj<SpriteRenderer>("FilmImage", game.film.transform);
         game.film.sprite.sprite = ResourceManager.LoadSprite("film");
 
-        // メニューで左右に送るページ: メイン, ログ, セーブ, ロード, 設定
+        // The pages that the menu turns: main, log, save, load, config
         game.scrollMenu = Node<FixedLoopScrollRect>("Menu", root.transform);
         game.scrollMenu.viewport = Node("MenuViewport", game.scrollMenu.transform).GetComponent<RectTransform>();
         game.scrollMenu.content = Node("MenuContent", game.scrollMenu.viewport).GetComponent<RectTransform>();

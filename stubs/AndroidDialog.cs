@@ -4,15 +4,14 @@ using UnityEngine;
 
 public static class AndroidDialog
 {
-    public static bool QuitFlag { get; private set; }
-
     public static void ShowDialog(bool cancelable, string title, string message, string positiveLabel, Action onPositive, string negativeLabel, Action onNegative)
     {
         Debug.Log("AndroidDialog: " + message.Replace("\n", " ") + " [" + positiveLabel + "]");
     }
 
+    /// <summary>What the dialog's button does: the app ends.</summary>
     public static void SetQuitFlag()
     {
-        QuitFlag = true;
+        Application.Quit();
     }
 }

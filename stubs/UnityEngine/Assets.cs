@@ -139,7 +139,7 @@ namespace UnityEngine
         public Color color = Color.white;
     }
 
-    // ☆Audio
+    // Audio
 
     public enum AudioDataLoadState { Unloaded, Loading, Loaded, Failed }
 
@@ -187,7 +187,7 @@ namespace UnityEngine
         public AudioClip audioClip { get; private set; }
     }
 
-    // ☆AssetBundle
+    // Asset bundles
 
     public class TextAsset : Object
     {

@@ -172,7 +172,7 @@ namespace UnityEngine
         public T GetComponentInChildren<T>(bool includeInactive = false) { return gameObject.GetComponentInChildren<T>(includeInactive); }
         public T[] GetComponentsInChildren<T>(bool includeInactive = false) { return gameObject.GetComponentsInChildren<T>(includeInactive); }
         public T GetComponentInParent<T>() { return gameObject.GetComponentInParent<T>(); }
-        internal object CloneFields() { return MemberwiseClone(); }
+        internal virtual object CloneFields() { return MemberwiseClone(); }
         internal virtual void Kill() { destroyed = true; }
     }
 

@@ -161,7 +161,7 @@ namespace UnityEngine
             }
         }
 
-        // ☆シーン
+        // Scenes
 
         internal static void LoadScene(string name, bool additive)
         {
@@ -183,7 +183,7 @@ namespace UnityEngine
 
         internal static void SetActiveScene(string name) { activeScene = name; }
 
-        // ☆画面
+        // The screen
 
         /// <summary>Prints what the screen shows: visible texts, images, sprites and the sounds playing.</summary>
         public static string Render()
@@ -227,7 +227,7 @@ namespace UnityEngine
             foreach (var child in go.transform.children.ToArray()) Render(child.gameObject, alpha, sb);
         }
 
-        // 横に並んだScrollRectの項目(ページ)は, viewportの外にあれば映らない
+        // A page of a horizontal ScrollRect shows only while it overlaps the viewport
         static bool Clipped(GameObject go)
         {
             var parent = go.transform.parent;

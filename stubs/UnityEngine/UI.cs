@@ -107,7 +107,7 @@ namespace UnityEngine
         public int startCharIdx;
     }
 
-    /// <summary>行分け: 全角は1em, 半角は0.5em. 幅を越えたら, 半角の単語の途中なら単語の前で折り返す.</summary>
+    /// <summary>Line breaking: a full-width character is one em wide, a half-width one half; past the width a line breaks, before the word when inside a half-width word.</summary>
     public class TextGenerator
     {
         public readonly List<UILineInfo> lines = new List<UILineInfo>();
@@ -168,7 +168,7 @@ namespace UnityEngine.UI
     public class Graphic : UIBehaviour
     {
         public Color color = Color.white;
-        readonly CanvasRenderer _canvasRenderer = new CanvasRenderer();
+        CanvasRenderer _canvasRenderer = new CanvasRenderer();
         Material _material;
         Coroutine crossFade;
 
@@ -177,6 +177,16 @@ namespace UnityEngine.UI
         public Material material { get { return _material ?? (_material = new Material()); } set { _material = value; } }
         public Material materialForRendering { get { return material; } }
         public void SetAllDirty() { }
+
+        // A copy gets its own CanvasRenderer and Material
+        internal override object CloneFields()
+        {
+            var copy = (Graphic)base.CloneFields();
+            copy._canvasRenderer = new CanvasRenderer();
+            copy._canvasRenderer.SetColor(_canvasRenderer.GetColor());
+            copy._material = null;
+            return copy;
+        }
 
         public void CrossFadeAlpha(float alpha, float duration, bool ignoreTimeScale)
         {
