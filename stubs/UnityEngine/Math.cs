@@ -1,6 +1,5 @@
 // Stand-in for Unity's maths and colour types (UnityEngine): only the members this project calls.
 using System;
-using System.Globalization;
 
 namespace UnityEngine
 {
@@ -31,7 +30,6 @@ namespace UnityEngine
         public bool Equals(Vector2 other) => x.Equals(other.x) && y.Equals(other.y);
         public override bool Equals(object obj) => obj is Vector2 v && Equals(v);
         public override int GetHashCode() => HashCode.Combine(x, y);
-        public override string ToString() => MathFormat.F1("(", ")", x, y);
     }
 
     public struct Vector3 : IEquatable<Vector3>
@@ -43,7 +41,6 @@ namespace UnityEngine
         public static Vector3 zero => new Vector3(0f, 0f, 0f);
         public static Vector3 one => new Vector3(1f, 1f, 1f);
         public static Vector3 up => new Vector3(0f, 1f, 0f);
-        public static Vector3 down => new Vector3(0f, -1f, 0f);
         public static Vector3 left => new Vector3(-1f, 0f, 0f);
         public static Vector3 right => new Vector3(1f, 0f, 0f);
         public static Vector3 forward => new Vector3(0f, 0f, 1f);
@@ -64,7 +61,6 @@ namespace UnityEngine
         public bool Equals(Vector3 other) => x.Equals(other.x) && y.Equals(other.y) && z.Equals(other.z);
         public override bool Equals(object obj) => obj is Vector3 v && Equals(v);
         public override int GetHashCode() => HashCode.Combine(x, y, z);
-        public override string ToString() => MathFormat.F1("(", ")", x, y, z);
     }
 
     public struct Vector4 : IEquatable<Vector4>
@@ -155,11 +151,8 @@ namespace UnityEngine
 
         public Vector2 position { get => new Vector2(x, y); set { x = value.x; y = value.y; } }
         public Vector2 size { get => new Vector2(width, height); set { width = value.x; height = value.y; } }
-        public Vector2 center => new Vector2(x + width / 2f, y + height / 2f);
         public float xMin => x;
         public float yMin => y;
-        public float xMax => x + width;
-        public float yMax => y + height;
 
         public static bool operator ==(Rect a, Rect b) => a.Equals(b);
         public static bool operator !=(Rect a, Rect b) => !a.Equals(b);
@@ -178,7 +171,6 @@ namespace UnityEngine
         public static Color white => new Color(1f, 1f, 1f, 1f);
         public static Color black => new Color(0f, 0f, 0f, 1f);
         public static Color gray => new Color(0.5f, 0.5f, 0.5f, 1f);
-        public static Color clear => new Color(0f, 0f, 0f, 0f);
 
         public static Color Lerp(Color a, Color b, float t)
         {
@@ -201,7 +193,6 @@ namespace UnityEngine
         public bool Equals(Color o) => r.Equals(o.r) && g.Equals(o.g) && b.Equals(o.b) && a.Equals(o.a);
         public override bool Equals(object obj) => obj is Color c && Equals(c);
         public override int GetHashCode() => HashCode.Combine(r, g, b, a);
-        public override string ToString() => MathFormat.F1("RGBA(", ")", r, g, b, a);
     }
 
     public struct Color32 : IEquatable<Color32>
@@ -239,29 +230,12 @@ namespace UnityEngine
 
     public static class Random
     {
-        private static System.Random rng = new System.Random();
-        private static readonly object gate = new object();
-
-        public static void InitState(int seed) { lock (gate) { rng = new System.Random(seed); } }
+        private static readonly System.Random rng = new System.Random();
 
         // min..max, both ends included.
-        public static float Range(float min, float max)
-        {
-            lock (gate) { return min + (max - min) * (float)rng.NextDouble(); }
-        }
+        public static float Range(float min, float max) => min + (max - min) * (float)rng.NextDouble();
 
         // min..max-1; min when max <= min.
-        public static int Range(int min, int max)
-        {
-            if (max <= min) return min;
-            lock (gate) { return rng.Next(min, max); }
-        }
-    }
-
-    internal static class MathFormat
-    {
-        public static string F(float f) => f.ToString("F1", CultureInfo.InvariantCulture);
-        public static string F1(string open, string close, params float[] values)
-            => open + string.Join(", ", Array.ConvertAll(values, F)) + close;
+        public static int Range(int min, int max) => max <= min ? min : rng.Next(min, max);
     }
 }
