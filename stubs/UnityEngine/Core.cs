@@ -224,13 +224,9 @@ namespace UnityEngine
         internal bool awoken, started;
         public Coroutine StartCoroutine(IEnumerator routine) { return Host.StartCoroutine(this, routine); }
         public void StopCoroutine(Coroutine c) { if (c != null) c.stopped = true; }
-        public void StopAllCoroutines() { Host.StopCoroutines(this); }
     }
 
-    public class ScriptableObject : Object
-    {
-        public static T CreateInstance<T>() where T : ScriptableObject { return (T)Activator.CreateInstance(typeof(T), true); }
-    }
+    public class ScriptableObject : Object { }
 
     [AttributeUsage(AttributeTargets.Class, AllowMultiple = true)]
     public sealed class RequireComponent : Attribute
@@ -290,7 +286,6 @@ namespace UnityEngine
     public class AsyncOperation : YieldInstruction
     {
         public bool isDone { get; internal set; } = true;
-        public float progress { get { return isDone ? 1f : 0f; } }
     }
 
     public static class Time
@@ -317,7 +312,6 @@ namespace UnityEngine
         /// <summary>Set by the host: false for a release run.</summary>
         public static bool isDebugBuild { get; set; } = true;
         public static void Log(object message) { Host.Print(message?.ToString()); }
-        public static void LogWarning(object message) { Host.Print("Warning: " + message); }
         public static void LogError(object message) { Host.Errors.Add(message?.ToString()); Console.Error.WriteLine("Error: " + message); }
         public static void LogException(Exception e) { LogError(e.ToString()); }
     }

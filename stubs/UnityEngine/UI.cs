@@ -18,7 +18,6 @@ namespace UnityEngine.Events
     {
         readonly List<UnityAction> calls = new List<UnityAction>();
         public void AddListener(UnityAction call) { calls.Add(call); }
-        public void RemoveListener(UnityAction call) { calls.Remove(call); }
         public void Invoke() { foreach (var c in calls.ToArray()) c(); }
     }
 
@@ -26,7 +25,6 @@ namespace UnityEngine.Events
     {
         readonly List<UnityAction<T0>> calls = new List<UnityAction<T0>>();
         public void AddListener(UnityAction<T0> call) { calls.Add(call); }
-        public void RemoveListener(UnityAction<T0> call) { calls.Remove(call); }
         public void Invoke(T0 arg0) { foreach (var c in calls.ToArray()) c(arg0); }
     }
 
@@ -34,7 +32,6 @@ namespace UnityEngine.Events
     {
         readonly List<UnityAction<T0, T1>> calls = new List<UnityAction<T0, T1>>();
         public void AddListener(UnityAction<T0, T1> call) { calls.Add(call); }
-        public void RemoveListener(UnityAction<T0, T1> call) { calls.Remove(call); }
         public void Invoke(T0 arg0, T1 arg1) { foreach (var c in calls.ToArray()) c(arg0, arg1); }
     }
 
@@ -159,7 +156,6 @@ namespace UnityEngine.UI
     public class VertexHelper
     {
         readonly List<UIVertex> vertices = new List<UIVertex>();
-        public int currentVertCount { get { return vertices.Count; } }
         public void Clear() { vertices.Clear(); }
         public void GetUIVertexStream(List<UIVertex> stream) { stream.Clear(); stream.AddRange(vertices); }
         public void AddUIVertexTriangleStream(List<UIVertex> stream) { vertices.AddRange(stream); }
@@ -309,14 +305,13 @@ namespace UnityEngine.UI
         public SliderEvent onValueChanged = new SliderEvent();
         public float minValue = 0f;
         public float maxValue = 1f;
-        public bool wholeNumbers;
         float _value;
         public float value
         {
             get { return _value; }
             set
             {
-                var v = Mathf.Clamp(wholeNumbers ? Mathf.Round(value) : value, minValue, maxValue);
+                var v = Mathf.Clamp(value, minValue, maxValue);
                 if (_value == v) return;
                 _value = v;
                 onValueChanged.Invoke(v);
