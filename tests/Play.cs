@@ -12,7 +12,16 @@ using Xunit;
 public static class Play
 {
     static readonly string Data = Path.Combine(AppContext.BaseDirectory, "StreamingAssets");
+    static readonly string Temp = Path.Combine(Path.GetTempPath(), "vn-tests");
     public static string SaveFolder { get; private set; }
+
+    static Play()
+    {
+        if (Directory.Exists(Temp)) Directory.Delete(Temp, true);   // what the last run left
+    }
+
+    /// <summary>A new folder under this run's temporary folder.</summary>
+    public static string NewFolder(string kind) { return Path.Combine(Temp, kind + "-" + Guid.NewGuid().ToString("N")); }
 
     /// <summary>
     /// Copies the game data, puts the given scenario listings (script name → listing, see Scenario) in place,
@@ -20,7 +29,7 @@ public static class Play
     /// </summary>
     public static void Launch(string main = null, string sub = null, string saveFolder = null, bool release = false)
     {
-        var data = Path.Combine(Path.GetTempPath(), "vn-test-data-" + Guid.NewGuid().ToString("N"));
+        var data = NewFolder("data");
         foreach (var file in Directory.GetFiles(Data, "*", SearchOption.AllDirectories))
         {
             var target = Path.Combine(data, Path.GetRelativePath(Data, file));
@@ -30,7 +39,7 @@ public static class Play
         var scripts = Path.Combine(data, "GameResources", "gameresources");
         if (main != null) File.WriteAllBytes(Path.Combine(scripts, "main.bytes"), Scenario.Compile(main));
         if (sub != null) File.WriteAllBytes(Path.Combine(scripts, "sub.bytes"), Scenario.Compile(sub));
-        SaveFolder = saveFolder ?? Path.Combine(Path.GetTempPath(), "vn-test-save-" + Guid.NewGuid().ToString("N"));
+        SaveFolder = saveFolder ?? NewFolder("save");
         Player.Launch(data, SaveFolder, release);
         Wait(14);
     }

@@ -28,7 +28,7 @@ public class TitleJobTests
     [Fact]
     public void StartupFadesItsLogosAndGoesToTheTitle()
     {
-        Player.Launch(Path.Combine(AppContext.BaseDirectory, "StreamingAssets"), Path.Combine(Path.GetTempPath(), "vn-test-save-" + Guid.NewGuid().ToString("N")));
+        Player.Launch(Path.Combine(AppContext.BaseDirectory, "StreamingAssets"), Play.NewFolder("save"));
         Host.Run(3);
         Assert.Contains("Image StudioLogo", Play.Screen);
         Assert.DoesNotContain("EngineLogo", Play.Screen);
@@ -45,7 +45,7 @@ public class TitleJobTests
     [Fact]
     public void ReleaseRunChecksTheExpansionFileAndStillReachesTheTitle()
     {
-        var folder = Path.Combine(Path.GetTempPath(), "vn-test-save-" + Guid.NewGuid().ToString("N"));
+        var folder = Play.NewFolder("save");
         Assert.Contains("GooglePlayDownloader: the expansion file download starts", Printed(() => Play.Launch(saveFolder: folder, release: true)));
         AtTitle();
         File.WriteAllText(Path.Combine(folder, "obb", "main.1.obb"), "");
