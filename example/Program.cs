@@ -29,7 +29,12 @@ public static class Player
         var parts = line.Trim().Split(new[] { ' ' }, 2);
         if (parts[0] == "wait")
         {
-            Host.Run(float.Parse(parts[1], CultureInfo.InvariantCulture));
+            if (parts.Length < 2 || !float.TryParse(parts[1], NumberStyles.Float, CultureInfo.InvariantCulture, out float seconds))
+            {
+                Console.WriteLine("No seconds to wait: " + line);
+                return false;
+            }
+            Host.Run(seconds);
             return true;
         }
         int dot = parts[0].IndexOf('.');
@@ -65,6 +70,11 @@ public static class Player
             catch (TargetInvocationException e)
             {
                 Debug.LogException(e.InnerException);
+            }
+            catch (Exception e) when (e is FormatException || e is InvalidCastException || e is OverflowException)
+            {
+                Console.WriteLine("Bad argument for " + member + ": " + line);
+                return false;
             }
             return true;
         }

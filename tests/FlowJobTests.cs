@@ -40,6 +40,28 @@ public class FlowJobTests
     }
 
     [Fact]
+    public void BgmStoppedOrAskedAgainWhileItLoadsEndsAsLastAsked()
+    {
+        Play.Launch(L("PLAYBGM 0 'bgm02' 128 0", "STOPBGM 0", "PLAYBGM 1 'bgm02' 128 0", "FADEOUTBGM 1 500 0", "MESSAGE 'a' 'n'",
+            "PLAYBGM 0 'bgm02' 128 0", "PLAYBGM 0 'bgm02' 64 0", "MESSAGE 'b' 'n'", "end"));
+        Play.NewGame();
+        Assert.Empty(Play.Lines("Sound"));
+        Next();
+        Assert.Equal(new[] { "Sound BGM0 bgm02 volume 0.32" }, Play.Lines("Sound"));
+    }
+
+    [Fact]
+    public void SeOverAFadingOneKeepsItsVolumeAndAMissingOneIsSkipped()
+    {
+        Play.Launch(L("PLAYSE 0 'se02' 128 64", "MESSAGE 'a' 'n'", "FADEOUTSE 0 1000", "PLAYSE 0 'se02' 128 64", "PLAYSE 1 'none' 128 64", "MESSAGE 'b' 'n'", "end"));
+        Play.NewGame();
+        Next(0.5f);
+        Play.Wait(1);
+        Shows("b");
+        Assert.Equal(new[] { "Sound SE0 se02 volume 0.64" }, Play.Lines("Sound"));
+    }
+
+    [Fact]
     public void ChangeVolumeOfBgmFadesFromTheVolumeHeard()
     {
         Play.Launch(L("PLAYBGM 0 'bgm02' 128 0", "MESSAGE 'a' 'n'", "CHANGEVOLUMEOFBGM 0 64 1000", "MESSAGE 'b' 'n'", "end"));

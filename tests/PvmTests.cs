@@ -157,6 +157,10 @@ public class PvmTests {
     var p = Load(c);
     Assert.Equal(0, p.execute(ext));
     Assert.Equal(2, p.execute(ext));
+    byte[] again = new Asm.Code().Push(5).End().ToBytes();
+    p.loadProgram(again, 0, again.Length);    // a released VM takes a new program
+    Assert.Equal(2, p.execute(ext));
+    AssertStack(p, 5);
   }
 
   [Fact]

@@ -141,6 +141,27 @@ public class ScreenJobTests
     }
 
     [Fact]
+    public void AShakeStartedAgainEndsWhereTheSpriteStands()
+    {
+        Play.Launch("DRAWSPRITE 0 \"chara01\" 0 -200 0 50 0 0 255 1 0 0\nSTARTSHAKINGOFSPRITE 0 128 20 0 0 0 0\nWAITFORINPUT\n"
+            + "STARTSHAKINGOFSPRITE 0 128 20 0 0 0 0\nWAITFORINPUT\nTERMINATESHAKINGOFSPRITE 0 0 1\nWAITFORINPUT\nend");
+        Play.NewGame();
+        Tap(0.3f);
+        Tap(0.3f);
+        Assert.Equal("Sprite Sprite0Image chara01 at (0,-2)", L("Sprite "));
+    }
+
+    [Fact]
+    public void AnimationsBeyondThePoolAreLeftOutAndDeletingOneIsHarmless()
+    {
+        var draw = "";
+        for (int id = 0; id < 5; id++) draw += "DRAWANIMATION " + id + " \"star\" 0 " + id * 100 + " 0 0 0 -1 0\n";
+        Play.Launch(draw + "DELETEANIMATION 4\nWAITFORINPUT\nend");
+        Play.NewGame();
+        Assert.Equal("Sprite star star at (0,0)|Sprite star star at (0,1)|Sprite star star at (0,2)|Sprite star star at (0,3)", L("Sprite "));
+    }
+
+    [Fact]
     public void FilmsBlackAndWhiteOutsZoomAndTheMessageWindowShakesAndSprings()
     {
         Play.Launch("DRAWFILM 255 128 0 96 1000 1\nWAITFORINPUT\nFADEFILM 1000 1\nBLACKOUT 1000 1\nWAITFORINPUT\nWHITEOUT 1000 1\nFADEFILM 0 0\nENLARGESCREEN 0 0 200 1000 1\nWAITFORINPUT\n"
@@ -156,7 +177,7 @@ public class ScreenJobTests
         Assert.Equal("Sprite FilmImage film at (0,0) alpha 0.5", L("Sprite "));
         Play.Wait(2);
         Assert.Equal("", L("Sprite "));
-        Assert.Equal(new UnityEngine.Rect(0.25f, 0, 0.5f, 0.5f), scene.uvRect);
+        Assert.Equal(new UnityEngine.Rect(0.25f, 0.25f, 0.5f, 0.5f), scene.uvRect);
         Tap(2);
         Assert.Equal(new UnityEngine.Rect(0, 0, 1, 1), scene.uvRect);
         Tap(1);

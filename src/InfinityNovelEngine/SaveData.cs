@@ -66,6 +66,7 @@ public class SaveData
             if (!ss.LoadImage(ssData, true))
             {
                 // 読み取りに失敗した場合はnull.
+                UnityEngine.Object.Destroy(ss);
                 ss = null;
             }
         }

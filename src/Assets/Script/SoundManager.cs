@@ -30,6 +30,7 @@ public class SoundManager : MonoBehaviour
 	float[] seVolumes;
 
 	Coroutine[] bgmCoroutines;
+	Coroutine[] seCoroutines;
 
 	void Awake ()
 	{
@@ -40,6 +41,7 @@ public class SoundManager : MonoBehaviour
 		bgmVolumes = new float[bgmChannels.Length];
 		bgmMaxVolumes = new int[bgmChannels.Length];
 		seVolumes = new float[seChannels.Length];
+		seCoroutines = new Coroutine[seChannels.Length];
 
 		soundList = new Dictionary<string, AudioClip> ();
 	}
@@ -53,7 +55,7 @@ public class SoundManager : MonoBehaviour
 			StopCoroutine (bgmCoroutines [channel]);
 		}
 
-		if (bgm.Equals (bgmNames [channel])) {
+		if (bgm.Equals (bgmNames [channel]) && bgmChannels [channel].isPlaying) {
 			ChangeVolumeOfBGM (channel, volume, count);
 		} else {
 			StopBGM (channel);
@@ -138,6 +140,9 @@ public class SoundManager : MonoBehaviour
 		}
 
 		bgmNames [channel] = string.Empty;
+		if (bgmCoroutines [channel] != null) {
+			StopCoroutine (bgmCoroutines [channel]);
+		}
 
 		bgmChannels [channel].Stop ();
 		bgmIntroChannels [channel].Stop ();
@@ -162,6 +167,7 @@ public class SoundManager : MonoBehaviour
 		bgmNames [channel] = string.Empty;
 
 		if (!bgmChannels [channel].isPlaying) {
+			StopBGM (channel);
 			return;
 		}
 
@@ -257,7 +263,12 @@ public class SoundManager : MonoBehaviour
 			seClip = ResourceManager.LoadAudioSource (se);
 			soundList.Add (se, seClip);
 		}
-		seClip.LoadAudioData ();
+		if (seClip != null) {
+			seClip.LoadAudioData ();
+		}
+		if (seCoroutines [channel] != null) {
+			StopCoroutine (seCoroutines [channel]);
+		}
 
 		seChannels [channel].clip = seClip;
 		seChannels [channel].loop = false;
@@ -294,7 +305,10 @@ public class SoundManager : MonoBehaviour
 			return;
 		}
 
-		StartCoroutine (FadeOutSECoroutine (channel, count));
+		if (seCoroutines [channel] != null) {
+			StopCoroutine (seCoroutines [channel]);
+		}
+		seCoroutines [channel] = StartCoroutine (FadeOutSECoroutine (channel, count));
 	}
 
 	IEnumerator FadeOutSECoroutine (int channel, int count)

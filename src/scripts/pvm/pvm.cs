@@ -56,6 +56,7 @@ namespace pvm {
     const int JMP = 0x30, JZ = 0x31, JNZ = 0x32, CALL = 0x40;
 
     private int[] stack;
+    private readonly int stackSize;
     private int sp;
     private string[] constants;
     private byte[] code;
@@ -66,6 +67,7 @@ namespace pvm {
 
     public Pvm(int stackSize) {
       if (stackSize <= 0) throw fail("stack size must be positive: " + stackSize);
+      this.stackSize = stackSize;
       stack = new int[stackSize];
     }
 
@@ -91,6 +93,7 @@ namespace pvm {
       if (p + c != end) throw fail("bad program: " + (end - p - c) + " bytes after the code");
       code = new byte[c];
       System.Array.Copy(bytes, p, code, 0, c);
+      if (stack == null) stack = new int[stackSize];   // released before
       constants = strs;
       pc = 0;
       sp = 0;

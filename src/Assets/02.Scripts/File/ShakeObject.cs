@@ -25,6 +25,11 @@ public class ShakeObject : MonoBehaviour, ISkippableWait {
 
     //振動開始
     public void StartShake(int speed, int level, int attenuation, int vector, int repetition) {
+        //前の振動を中止して元の位置に戻す
+        if (shakeCoroutine != null) {
+            StopCoroutine(shakeCoroutine);
+            Reset();
+        }
         this.speed = Easing.LerpStyle(0, speed, 255, 0.02f, 0.5f);
         this.attenuation = attenuation / 100f;
         this.vector = vector;

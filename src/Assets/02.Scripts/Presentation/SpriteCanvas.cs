@@ -121,7 +121,7 @@ public class SpriteCanvas : MonoBehaviour, ISkippableWait {
         float h = spriteCanvasImages[currentId].rectTransform.rect.height;
         Vector2 targetPos = new Vector2(
             Mathf.Clamp(0.5f + enlargeX / w - s / 2f, 0, 1f - s),
-            Mathf.Clamp(enlargeY / h, 0, 1f - s)
+            Mathf.Clamp(0.5f + enlargeY / h - s / 2f, 0, 1f - s)
             );
 
         for (float time = 0; time < count; time += Time.deltaTime) {

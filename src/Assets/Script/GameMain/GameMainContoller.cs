@@ -274,7 +274,9 @@ public class GameMainContoller : MonoBehaviour {
 	public void OnPressQuickSave() {
 		CancelToggles();
 		OnPressSaveItem(-2);
-		quickSavePopupBalloon.Pop();
+		if (waitController.IsEnableProcess) {
+			quickSavePopupBalloon.Pop();
+		}
 	}
 	public void OnLongPressQuickSave() {
 		SaveData data = SaveDataManager.Instance.GetSaveData(-2);
@@ -576,7 +578,9 @@ public class GameMainContoller : MonoBehaviour {
 		// 現在アニメーション中ならそっちは無視して破棄する
 		if (!animationObjectDictionary.TryGetValue(id, out AnimationObject object_)) {
 			object_ = animationObjects.FirstOrDefault(d => !d.IsEnable);
-			animationObjectDictionary.Add(id, object_);
+			if (object_ != null) {
+				animationObjectDictionary.Add(id, object_);
+			}
 		}
 		if (object_ != null) {
 			object_.Initialize(animationName, positionX, positionY, positionZ, angle, invert, count);
@@ -751,10 +755,10 @@ public class GameMainContoller : MonoBehaviour {
 		}
 
 		selectWindow.Load(br);
+		film.Load(br);
+		spriteCanvas.Load(br);
 		if (selectWindow.IsSelectWait) {
 			ShowSelect();
 		}
-		film.Load(br);
-		spriteCanvas.Load(br);
 	}
 }

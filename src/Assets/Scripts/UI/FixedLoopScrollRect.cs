@@ -18,7 +18,7 @@ public class FixedLoopScrollRect : ScrollRect
     private float dragDistance;
     private Action<int> itemChangedAction;
 
-    private float PageWidth { get { return viewport.sizeDelta.x; } }
+    private float PageWidth { get { return viewport.rect.width; } }
 
     private void Start()
     {

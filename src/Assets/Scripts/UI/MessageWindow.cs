@@ -193,6 +193,10 @@ public class MessageWindow : MonoBehaviour, ISkippableWait
 
     public void SpringText(int magnification, int count)
     {
+        if (springCoroutine != null)
+        {
+            StopCoroutine(springCoroutine);
+        }
         springCoroutine = StartCoroutine(SpringTextCoroutine(magnification / 100.0f, count / 1000.0f));
     }
 
@@ -220,10 +224,14 @@ public class MessageWindow : MonoBehaviour, ISkippableWait
         if (IsSkippableWait())
         {
             //通常処理なら文字列を全表示
+            bool wasCompleteDisplayText = isCompleteDisplayText;
             isCompleteDisplayText = true;
             messageEffect.dispCharCount = -1;
             messageText.SetAllDirty();
+            if (!wasCompleteDisplayText)
+            {
 			onCompleteDisplayText.Invoke();
+            }
 
             if (springCoroutine != null)
             {

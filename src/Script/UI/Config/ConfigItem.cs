@@ -105,6 +105,11 @@ public class ConfigItem : MonoBehaviour
 
 	public void OnChangeToggleValue (bool value)
 	{
+		if (sliderHandle != null) {
+			sliderHandle.color = value ? Color.gray.Alpha (0.3f) : Color.white;
+		}
+		slider.interactable = !value;
+
 		if (!isInitialized) {
 			return;
 		}
@@ -122,11 +127,6 @@ public class ConfigItem : MonoBehaviour
 		default:
 			return;
 		}
-
-		if (sliderHandle != null) {
-			sliderHandle.color = value ? Color.gray.Alpha (0.3f) : Color.white;
-		}
-		slider.interactable = !value;
 
 		ActiveToggleSlider.Reset ();
 
