@@ -160,7 +160,7 @@ public class MenuSaveJobTests
         Assert.Empty(Play.Lines("Text QuickSavePopupText"));
         Play.Do("Game.OnLongPressQuickSave");
         Play.Wait(1);
-        Assert.Contains("Text QuickSaveDescriptionText: " + SaveDataManager.Instance.GetSaveData(-2).date.ToString("yyyy/M/d H:mm") + "⏎一", Play.Screen);
+        Assert.Contains("Text QuickSaveDescriptionText: " + SaveDataManager.Instance.GetSaveData(SaveDataManager.QUICKSAVE).date.ToString("yyyy/M/d H:mm") + "⏎一", Play.Screen);
         Play.Do("Game.OnEndLongPressQuickSave");
         Play.Wait(1);
         Assert.Empty(Play.Lines("Text QuickSaveDescriptionText"));
@@ -188,10 +188,10 @@ public class MenuSaveJobTests
     {
         Play.Launch(Two);
         Play.NewGame();
-        Assert.Equal("一", SaveDataManager.Instance.GetSaveData(-1).message);
+        Assert.Equal("一", SaveDataManager.Instance.GetSaveData(SaveDataManager.AUTOSAVE).message);
         Play.Do("Game.OnPressNext");
         Play.Wait(1);
-        Assert.Equal("二", SaveDataManager.Instance.GetSaveData(-1).message);
+        Assert.Equal("二", SaveDataManager.Instance.GetSaveData(SaveDataManager.AUTOSAVE).message);
         Play.Launch(Two, null, Play.SaveFolder);
         Play.Do("StartButton.OnSubmit");
         Play.Wait(1);

@@ -90,7 +90,7 @@ public class ScreenJobTests
         Assert.Equal("RawImage BG1 bg01 at (0,0)|RawImage SceneImage0 SceneTexture0 at (0,0)", L("RawImage "));
         Assert.Equal("Sprite Sprite0Image chara01 at (0,0)", L("Sprite "));
         Assert.Equal("Text Message: a", L("Text Message"));
-        Assert.Equal("第一話", SaveDataManager.Instance.GetSaveData(-1).sceneName);
+        Assert.Equal("第一話", SaveDataManager.Instance.GetSaveData(SaveDataManager.AUTOSAVE).sceneName);
         Tap(2);
         Assert.Matches(@"^RawImage BG0 bg02 at \(0,0\)\|RawImage SceneImage1 SceneTexture1 at \((?!0,)[-\d.]+,0\)$", L("RawImage "));
         Assert.Equal("Sprite Sprite1Image chara02 at (0,0)", L("Sprite "));

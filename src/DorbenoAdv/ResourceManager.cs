@@ -56,7 +56,7 @@ public class ResourceManager : MonoBehaviour
 		}
 
 		{
-			var gameResourceListReq = resourceAssetBundles.First((rab) => rab.name.Equals("gameresources")).LoadAssetAsync<GameResourceList>("GameResourceList");
+			var gameResourceListReq = resourceAssetBundles.First((rab) => rab.name.Equals(GameResourceList.DEFAULT_ASSETBUNDLE_NAME)).LoadAssetAsync<GameResourceList>("GameResourceList");
 			while (!gameResourceListReq.isDone)
 			{
 				yield return null;

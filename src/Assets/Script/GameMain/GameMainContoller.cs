@@ -116,7 +116,7 @@ public class GameMainContoller : MonoBehaviour {
 			yield return new WaitWhile(() => { return forceWaitObjects.Any(o => o.IsForceWait()); });
 			isForceWait = false;
 			quickSaveButton.interactable = true;
-			SaveDataManager.Instance.SaveLocalData(-1, this);
+			SaveDataManager.Instance.SaveLocalData(SaveDataManager.AUTOSAVE, this);
 
 			// スキップ可能ウエイト
 			yield return new WaitWhile(() => { return !skipToggle.isOn && skippableWaitObjects.Any(o => o.IsSkippableWait()); });
@@ -273,13 +273,13 @@ public class GameMainContoller : MonoBehaviour {
 	}
 	public void OnPressQuickSave() {
 		CancelToggles();
-		OnPressSaveItem(-2);
+		OnPressSaveItem(SaveDataManager.QUICKSAVE);
 		if (waitController.IsEnableProcess) {
 			quickSavePopupBalloon.Pop();
 		}
 	}
 	public void OnLongPressQuickSave() {
-		SaveData data = SaveDataManager.Instance.GetSaveData(-2);
+		SaveData data = SaveDataManager.Instance.GetSaveData(SaveDataManager.QUICKSAVE);
 		if (data == null) {
 			return;
 		}
@@ -311,7 +311,7 @@ public class GameMainContoller : MonoBehaviour {
 	}
 	public void OnPressQuickLoad() {
 		CancelToggles();
-		OnPressLoadItem(-2);
+		OnPressLoadItem(SaveDataManager.QUICKSAVE);
 	}
 	public void OnLongPressSaveItem(int slotId) {
 		if (SaveDataManager.Instance.GetSaveData(slotId) != null) {
@@ -593,16 +593,16 @@ public class GameMainContoller : MonoBehaviour {
 		}
 	}
 	public void DrawFilm(int red, int green, int blue, int alpha, int count) {
-		film.DrawFilm(new Color32((byte)red, (byte)green, (byte)blue, (byte)alpha), (float)count / 1000f);
+		film.DrawFilm(new Color32((byte)red, (byte)green, (byte)blue, (byte)alpha), count / 1000f);
 	}
 	public void FadeFilm(int count) {
-		film.FadeFilm((float)count / 1000f);
+		film.FadeFilm(count / 1000f);
 	}
 	public void Blackout(int count) {
-		film.Blackout((float)count / 1000f);
+		film.Blackout(count / 1000f);
 	}
 	public void Whiteout(int count) {
-		film.Whiteout((float)count / 1000f);
+		film.Whiteout(count / 1000f);
 	}
 	public void EnlargeScreen(int x, int y, int magnification, int count) {
 		spriteCanvas.EnlargeScreen(x, y, magnification, count);
@@ -629,7 +629,7 @@ public class GameMainContoller : MonoBehaviour {
 		Handheld.PlayFullScreenMovie(movie + ".mp4", Color.black, skippable ? FullScreenMovieControlMode.CancelOnInput : FullScreenMovieControlMode.Hidden);
 	}
 	public void SetWait(int count, bool skippable = true) {
-		SetWait((float)count / 1000f, skippable);
+		SetWait(count / 1000f, skippable);
 	}
 	public void SetWait(float count, bool skippable) {
 		if (skippable) {
@@ -651,7 +651,7 @@ public class GameMainContoller : MonoBehaviour {
 			scriptController.OnPressSelectItem(id);
 			waitController.isSelectWait = false;
 		});
-		SaveDataManager.Instance.SaveLocalData(-1, this);
+		SaveDataManager.Instance.SaveLocalData(SaveDataManager.AUTOSAVE, this);
 	}
 	public int SetSelectItem(string message) {
 		return selectWindow.SetSelectItem(message);

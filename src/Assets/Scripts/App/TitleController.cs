@@ -31,13 +31,13 @@ public class TitleController : MonoBehaviour
 
     public void OnPressStart()
     {
-        var data = SaveDataManager.Instance.GetSaveData(-1);
+        var data = SaveDataManager.Instance.GetSaveData(SaveDataManager.AUTOSAVE);
         if(data != null)
         {
             Dialog.Current.ShowYN("中断データがあります。\nロードしますか？", () =>
             {
                 StateManager.Instance.mode = StateManager.MODE.LOAD;
-                StateManager.Instance.loadSlotId = -1;
+                StateManager.Instance.loadSlotId = SaveDataManager.AUTOSAVE;
                 SceneManager.LoadScene("GameMain");
             }, () =>
             {

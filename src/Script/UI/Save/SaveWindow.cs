@@ -22,7 +22,7 @@ public class SaveWindow : MonoBehaviour, IInfiniteScrollSetup
 
 	void Awake ()
 	{
-		max = 100;
+		max = SaveDataManager.SAVE_MAX;
 	}
 
 	public void OnPostSetupItems ()
