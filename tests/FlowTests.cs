@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using UnityEngine;
 using Xunit;
 
-public class FlowJobTests
+public class FlowTests
 {
     // A listing from its lines, with ' for "
     static string L(params string[] lines) { return string.Join("\n", lines).Replace('\'', '"'); }

@@ -1,7 +1,7 @@
 using UnityEngine.UI;
 using Xunit;
 
-public class ScreenJobTests
+public class ScreenTests
 {
     const string Text1 = "ここは海辺の小さな町。潮風吹くこの小さな町で、⏎物語は今始まります。";
 

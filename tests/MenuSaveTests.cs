@@ -2,7 +2,7 @@ using System.IO;
 using UnityEngine;
 using Xunit;
 
-public class MenuSaveJobTests
+public class MenuSaveTests
 {
     const string Two = "SETSCENENAME \"第一話\"\nMESSAGE \"一\" \"A\"\nMESSAGE \"二\" \"B\"\nend";
 

@@ -4,8 +4,8 @@ using System.IO;
 using UnityEngine;
 using Xunit;
 
-/// <summary>The title's jobs: start-up, new game and resume, the load window, config, how to play.</summary>
-public class TitleJobTests
+/// <summary>The title screen: start-up, new game and resume, the load window, config, how to play.</summary>
+public class TitleTests
 {
     const string Two = "MESSAGE \"one\" \"A\"\nMESSAGE \"two\" \"A\"\nend";
 
