@@ -70,31 +70,26 @@ public class ResourceManager : MonoBehaviour
 
 	public static Sprite LoadSprite(string name)
 	{
-		var sprite = instance.gameResourceList.LoadSprite(instance.resourceAssetBundles, name);
-		return sprite;
+		return instance.gameResourceList.LoadSprite(instance.resourceAssetBundles, name);
 	}
 
 	public static DecalSpriteSetting[] GetAllDecalSpriteSettings()
 	{
-		var setting = instance.gameResourceList.LoadAllDecalSpriteSetting(instance.resourceAssetBundles);
-		return setting;
+		return instance.gameResourceList.LoadAllDecalSpriteSetting(instance.resourceAssetBundles);
 	}
 
 	public static GameObject LoadAnimation(string name)
 	{
-		var anim = instance.gameResourceList.LoadAnimation(instance.resourceAssetBundles, name);
-		return anim;
+		return instance.gameResourceList.LoadAnimation(instance.resourceAssetBundles, name);
 	}
 
 	public static AudioClip LoadAudioSource(string name)
 	{
-		var sound = instance.gameResourceList.LoadAudioSource(instance.resourceAssetBundles, name);
-		return sound;
+		return instance.gameResourceList.LoadAudioSource(instance.resourceAssetBundles, name);
 	}
 
 	public static byte[] LoadScriptData(string name)
 	{
-		var scriptData = instance.gameResourceList.LoadScriptData(instance.resourceAssetBundles, name);
-		return scriptData;
+		return instance.gameResourceList.LoadScriptData(instance.resourceAssetBundles, name);
 	}
 }
