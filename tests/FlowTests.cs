@@ -5,7 +5,7 @@ using Xunit;
 public class FlowTests
 {
     // A listing from its lines, with ' for "
-    static string L(params string[] lines) { return string.Join("\n", lines).Replace('\'', '"'); }
+    static string Listing(params string[] lines) { return string.Join("\n", lines).Replace('\'', '"'); }
 
     static void Next(float seconds = 1) { Play.Do("Game.OnPressNext"); Play.Wait(seconds); }
 
@@ -14,7 +14,7 @@ public class FlowTests
     [Fact]
     public void SoundPlaysIntroThenLoopStopsAndFollowsTheConfig()
     {
-        Play.Launch(L("PLAYBGM 0 'bgm01' 128 0", "PLAYBGM 1 'bgm02' 64 0", "PLAYSE 0 'se02' 128 64", "MESSAGE 'a' 'n'",
+        Play.Launch(Listing("PLAYBGM 0 'bgm01' 128 0", "PLAYBGM 1 'bgm02' 64 0", "PLAYSE 0 'se02' 128 64", "MESSAGE 'a' 'n'",
             "CHANGEVOLUMEOFBGM 0 64 0", "STOPBGM 1", "STOPSE 0", "MESSAGE 'b' 'n'", "end"));
         Play.NewGame();
         Assert.Equal(new[] { "Sound BGM1 bgm02 volume 0.32", "Sound BGMIntro0 bgm01_intro volume 0.64", "Sound SE0 se02 volume 0.64" }, Play.Lines("Sound"));
@@ -28,7 +28,7 @@ public class FlowTests
     [Fact]
     public void FadeOutsLowerTheSoundAndTheScriptWaitsForTheSeToFinish()
     {
-        Play.Launch(L("PLAYBGM 0 'bgm02' 128 0", "PLAYSE 0 'se02' 128 64", "MESSAGE 'a' 'n'", "FADEOUTBGM 0 1000 0", "FADEOUTSE 0 1000",
+        Play.Launch(Listing("PLAYBGM 0 'bgm02' 128 0", "PLAYSE 0 'se02' 128 64", "MESSAGE 'a' 'n'", "FADEOUTBGM 0 1000 0", "FADEOUTSE 0 1000",
             "PLAYSE 1 'se01' 128 64", "WAITTOFINISHSEPLAYING 1", "MESSAGE 'b' 'n'", "end"));
         Play.NewGame();
         Next(0.5f);
@@ -42,7 +42,7 @@ public class FlowTests
     [Fact]
     public void BgmStoppedOrAskedAgainWhileItLoadsEndsAsLastAsked()
     {
-        Play.Launch(L("PLAYBGM 0 'bgm02' 128 0", "STOPBGM 0", "PLAYBGM 1 'bgm02' 128 0", "FADEOUTBGM 1 500 0", "MESSAGE 'a' 'n'",
+        Play.Launch(Listing("PLAYBGM 0 'bgm02' 128 0", "STOPBGM 0", "PLAYBGM 1 'bgm02' 128 0", "FADEOUTBGM 1 500 0", "MESSAGE 'a' 'n'",
             "PLAYBGM 0 'bgm02' 128 0", "PLAYBGM 0 'bgm02' 64 0", "MESSAGE 'b' 'n'", "end"));
         Play.NewGame();
         Assert.Empty(Play.Lines("Sound"));
@@ -53,7 +53,7 @@ public class FlowTests
     [Fact]
     public void SeOverAFadingOneKeepsItsVolumeAndAMissingOneIsSkipped()
     {
-        Play.Launch(L("PLAYSE 0 'se02' 128 64", "MESSAGE 'a' 'n'", "FADEOUTSE 0 1000", "PLAYSE 0 'se02' 128 64", "PLAYSE 1 'none' 128 64", "MESSAGE 'b' 'n'", "end"));
+        Play.Launch(Listing("PLAYSE 0 'se02' 128 64", "MESSAGE 'a' 'n'", "FADEOUTSE 0 1000", "PLAYSE 0 'se02' 128 64", "PLAYSE 1 'none' 128 64", "MESSAGE 'b' 'n'", "end"));
         Play.NewGame();
         Next(0.5f);
         Play.Wait(1);
@@ -64,7 +64,7 @@ public class FlowTests
     [Fact]
     public void ChangeVolumeOfBgmFadesFromTheVolumeHeard()
     {
-        Play.Launch(L("PLAYBGM 0 'bgm02' 128 0", "MESSAGE 'a' 'n'", "CHANGEVOLUMEOFBGM 0 64 1000", "MESSAGE 'b' 'n'", "end"));
+        Play.Launch(Listing("PLAYBGM 0 'bgm02' 128 0", "MESSAGE 'a' 'n'", "CHANGEVOLUMEOFBGM 0 64 1000", "MESSAGE 'b' 'n'", "end"));
         Play.NewGame();
         Next(0.5f);
         Assert.Equal(new[] { "Sound BGM0 bgm02 volume 0.48" }, Play.Lines("Sound"));
@@ -80,7 +80,7 @@ public class FlowTests
         Host.Output = printed.Add;
         try
         {
-            Play.Launch(L("PLAYMOVIE 'ending' 1", "PLAYMOVIE 'op' 0", "MESSAGE 'a' 'n'", "end"));
+            Play.Launch(Listing("PLAYMOVIE 'ending' 1", "PLAYMOVIE 'op' 0", "MESSAGE 'a' 'n'", "end"));
             Play.NewGame();
         }
         finally
@@ -95,7 +95,7 @@ public class FlowTests
     [Fact]
     public void SelectShowsTheItemsAndThePressedOneBranchesTheScript()
     {
-        Play.Launch(L("SETSELECTITEM 'A'", "pop", "SETSELECTITEM 'B'", "pop", "SELECT", "jnz b", "MESSAGE 'chose A' 'n'", "end", "b:", "MESSAGE 'chose B' 'n'", "end"));
+        Play.Launch(Listing("SETSELECTITEM 'A'", "pop", "SETSELECTITEM 'B'", "pop", "SELECT", "jnz b", "MESSAGE 'chose A' 'n'", "end", "b:", "MESSAGE 'chose B' 'n'", "end"));
         Play.NewGame();
         Next();
         Assert.Equal(new[] { "Text Choice0Text: A", "Text Choice1Text: B" }, Play.Lines("Text Choice"));
@@ -108,7 +108,7 @@ public class FlowTests
     [Fact]
     public void ClearSelectItemDropsTheItemsSetBeforeAndIndexesStartAgain()
     {
-        Play.Launch(L("SETSELECTITEM 'X'", "pop", "CLEARSELECTITEM", "SETSELECTITEM 'A'", "pop", "SETSELECTITEM 'B'", "push 1", "ne", "jnz b",
+        Play.Launch(Listing("SETSELECTITEM 'X'", "pop", "CLEARSELECTITEM", "SETSELECTITEM 'A'", "pop", "SETSELECTITEM 'B'", "push 1", "ne", "jnz b",
             "SELECT", "jnz b", "MESSAGE 'chose A' 'n'", "end", "b:", "MESSAGE 'wrong' 'n'", "end"));
         Play.NewGame();
         Assert.Equal(new[] { "Text Choice0Text: A", "Text Choice1Text: B" }, Play.Lines("Text Choice"));
@@ -120,7 +120,7 @@ public class FlowTests
     [Fact]
     public void LocalWorkAndFlagsStartClearedGlobalOnesAreKeptAcrossLaunches()
     {
-        var main = L("GETLOCALFLAG 5", "jnz stale", "LOADVALUEFROMLOCALWORK 2", "jnz stale", "SETLOCALFLAG 5 1", "STOREVALUETOLOCALWORK 2 7",
+        var main = Listing("GETLOCALFLAG 5", "jnz stale", "LOADVALUEFROMLOCALWORK 2", "jnz stale", "SETLOCALFLAG 5 1", "STOREVALUETOLOCALWORK 2 7",
             "push 1", "LOADVALUEFROMGLOBALWORK 1", "push 1", "add", "STOREVALUETOGLOBALWORK",
             "GETGLOBALFLAG 40", "jnz again", "SETGLOBALFLAG 40 1", "MESSAGE 'first' 'n'", "end",
             "again:", "MESSAGE 'again' 'n'", "end", "stale:", "MESSAGE 'stale' 'n'", "end");
@@ -142,7 +142,7 @@ public class FlowTests
     [Fact]
     public void GlobalValuesSetAfterTheLastMessageAreKeptToo()
     {
-        Play.Launch(L("MESSAGE 'm1' 'n'", "SETGLOBALFLAG 41 1", "STOREVALUETOGLOBALWORK 3 9", "end"));
+        Play.Launch(Listing("MESSAGE 'm1' 'n'", "SETGLOBALFLAG 41 1", "STOREVALUETOGLOBALWORK 3 9", "end"));
         Play.NewGame();
         Next(3);
         Play.Launch(null, null, Play.SaveFolder);
@@ -153,7 +153,7 @@ public class FlowTests
     [Fact]
     public void CallScriptRunsSubAndComesBackAndTheEndGoesToTheTitle()
     {
-        Play.Launch(L("MESSAGE 'm1' 'n'", "CALLSCRIPT 'sub'", "MESSAGE 'm2' 'n'", "end"), L("MESSAGE 's1' 'n'", "end"));
+        Play.Launch(Listing("MESSAGE 'm1' 'n'", "CALLSCRIPT 'sub'", "MESSAGE 'm2' 'n'", "end"), Listing("MESSAGE 's1' 'n'", "end"));
         Play.NewGame();
         Shows("m1");
         Next();
@@ -168,7 +168,7 @@ public class FlowTests
     [Fact]
     public void WaitHoldsForItsTimeAndWaitForInputForAPress()
     {
-        Play.Launch(L("MESSAGE 'm1' 'n'", "WAIT 2000", "MESSAGE 'm2' 'n'", "WAITFORINPUT", "MESSAGE 'm3' 'n'", "end"));
+        Play.Launch(Listing("MESSAGE 'm1' 'n'", "WAIT 2000", "MESSAGE 'm2' 'n'", "WAITFORINPUT", "MESSAGE 'm3' 'n'", "end"));
         Play.NewGame();
         Next(1.5f);
         Shows("m1");
@@ -183,7 +183,7 @@ public class FlowTests
     [Fact]
     public void APressCutsAWaitShort()
     {
-        Play.Launch(L("MESSAGE 'm1' 'n'", "WAIT 5000", "MESSAGE 'm2' 'n'", "end"));
+        Play.Launch(Listing("MESSAGE 'm1' 'n'", "WAIT 5000", "MESSAGE 'm2' 'n'", "end"));
         Play.NewGame();
         Next(0.5f);
         Shows("m1");
@@ -194,7 +194,7 @@ public class FlowTests
     [Fact]
     public void AutoModeAdvancesMessagesByThemselves()
     {
-        Play.Launch(L("MESSAGE 'm1' 'n'", "MESSAGE 'm2' 'n'", "MESSAGE 'm3' 'n'", "end"));
+        Play.Launch(Listing("MESSAGE 'm1' 'n'", "MESSAGE 'm2' 'n'", "MESSAGE 'm3' 'n'", "end"));
         Play.NewGame();
         Play.Do("AutoToggle.isOn true");
         Play.Wait(0.5f);
@@ -206,12 +206,12 @@ public class FlowTests
     [Fact]
     public void SkipModeFliesOverReadMessagesAndStopsAtUnreadOnes()
     {
-        Play.Launch(L("MESSAGE 'm1' 'n'", "MESSAGE 'm2' 'n'", "end"));
+        Play.Launch(Listing("MESSAGE 'm1' 'n'", "MESSAGE 'm2' 'n'", "end"));
         Play.NewGame();
         Next();
         Shows("m2");
         // s1 is sub's message 0, as m1 is main's: read is kept per script
-        Play.Launch(L("MESSAGE 'm1' 'n'", "MESSAGE 'm2' 'n'", "CALLSCRIPT 'sub'", "end"), L("MESSAGE 's1' 'n'", "MESSAGE 's2' 'n'", "end"), Play.SaveFolder);
+        Play.Launch(Listing("MESSAGE 'm1' 'n'", "MESSAGE 'm2' 'n'", "CALLSCRIPT 'sub'", "end"), Listing("MESSAGE 's1' 'n'", "MESSAGE 's2' 'n'", "end"), Play.SaveFolder);
         Play.StartAnswering("DialogNo");
         Play.Do("SkipToggle.isOn true");
         Play.Wait(2);
@@ -222,7 +222,7 @@ public class FlowTests
     [Fact]
     public void LongPressPausesAndHidesTheUiUntilTheNextPress()
     {
-        Play.Launch(L("MESSAGE 'm1' 'n'", "MESSAGE 'm2' 'n'", "end"));
+        Play.Launch(Listing("MESSAGE 'm1' 'n'", "MESSAGE 'm2' 'n'", "end"));
         Play.NewGame();
         Play.Do("Game.OnLongPress");
         Play.Wait(1);

@@ -6,7 +6,7 @@ public class ScreenTests
     const string Text1 = "ここは海辺の小さな町。潮風吹くこの小さな町で、⏎物語は今始まります。";
 
     /// <summary>The screen's lines that start with this, joined by "|".</summary>
-    static string L(string start) { return string.Join("|", Play.Lines(start)); }
+    static string Shown(string start) { return string.Join("|", Play.Lines(start)); }
 
     static void Tap(float wait)
     {
@@ -21,24 +21,24 @@ public class ScreenTests
         Play.Launch(main);
         ConfigManager.Instance.messageSpeed = 0.5f;
         Play.NewGame();
-        int shown = L("Text Message").Length;
+        int shown = Shown("Text Message").Length;
         Play.Wait(1);
-        Assert.Equal(shown + 4, L("Text Message").Length);
+        Assert.Equal(shown + 4, Shown("Text Message").Length);
         Tap(0);
-        Assert.Equal("Text Message: " + Text1, L("Text Message"));
+        Assert.Equal("Text Message: " + Text1, Shown("Text Message"));
         Tap(0);
-        Assert.Equal("Text Message: " + Text1, L("Text Message"));
+        Assert.Equal("Text Message: " + Text1, Shown("Text Message"));
         Tap(0);
-        Assert.Equal("Text Message: " + Text1 + "ね", L("Text Message"));
+        Assert.Equal("Text Message: " + Text1 + "ね", Shown("Text Message"));
         Tap(0.5f);
-        Assert.Equal("", L("Text Message"));
+        Assert.Equal("", Shown("Text Message"));
         Play.Wait(1);
-        Assert.Equal("Text Message: 次", L("Text Message"));
+        Assert.Equal("Text Message: 次", Shown("Text Message"));
         Play.Do("Game.OnPressMenu");
         Play.Wait(1);
         Play.Do("MenuLog.OnSubmit");
         Play.Wait(1);
-        Assert.Equal("Text LogName: N|Text LogMessage: " + Text1 + "ね|Text LogName: B|Text LogMessage: 次", L("Text Log"));
+        Assert.Equal("Text LogName: N|Text LogMessage: " + Text1 + "ね|Text LogName: B|Text LogMessage: 次", Shown("Text Log"));
 
         Play.Launch(main, null, Play.SaveFolder);
         Play.Do("ConfigButton.OnSubmit");
@@ -47,7 +47,7 @@ public class ScreenTests
         Play.NewGame();
         Play.Do("DialogNo.OnSubmit");
         Play.Wait(2);
-        Assert.EndsWith(" rgb(1,1,0)", L("Text Message"));
+        Assert.EndsWith(" rgb(1,1,0)", Shown("Text Message"));
     }
 
     [Fact]
@@ -57,26 +57,26 @@ public class ScreenTests
             + "DRAWBGWITHSCROLL \"bg01\" 0 0 100 50 0 1000\nSTARTSHAKINGOFBG 128 20 0 0 0 0\nWAITFORINPUT\nTERMINATESHAKINGOFBG 0 1\nFADEBG 1000\nWAITFORINPUT\n"
             + "DRAWBG \"bg02\" 0\nFADEBGWITHMASK \"mask01\" 3 1000\nWAITFORINPUT\nend");
         Play.NewGame();
-        Assert.Contains(" alpha ", L("RawImage BG"));
+        Assert.Contains(" alpha ", Shown("RawImage BG"));
         Play.Wait(1);
-        Assert.Equal("RawImage BG1 bg01 at (0,0)", L("RawImage BG"));
+        Assert.Equal("RawImage BG1 bg01 at (0,0)", Shown("RawImage BG"));
         Tap(0.3f);
-        Assert.Equal("RawImage BG1 bg01 at (0,0)|RawImage BG0 bg02 at (0,0) alpha 0.3", L("RawImage BG"));
+        Assert.Equal("RawImage BG1 bg01 at (0,0)|RawImage BG0 bg02 at (0,0) alpha 0.3", Shown("RawImage BG"));
         Play.Wait(1);
-        Assert.Equal("RawImage BG0 bg02 at (0,0)", L("RawImage BG"));
+        Assert.Equal("RawImage BG0 bg02 at (0,0)", Shown("RawImage BG"));
         Tap(1);
-        Assert.Equal("RawImage BG1 bg03 at (0,0)", L("RawImage BG"));
+        Assert.Equal("RawImage BG1 bg03 at (0,0)", Shown("RawImage BG"));
         Assert.InRange(Play.Find<RawImage>("BG1").uvRect.x, 0.09f, 0.11f);
         Tap(1.2f);
-        Assert.Matches(@"^RawImage BG0 bg01 at \((?!100,)[-\d.]+,50\)$", L("RawImage BG"));
+        Assert.Matches(@"^RawImage BG0 bg01 at \((?!100,)[-\d.]+,50\)$", Shown("RawImage BG"));
         Tap(0.3f);
-        Assert.StartsWith("RawImage BG0 bg01 at (100,50) alpha ", L("RawImage BG"));
+        Assert.StartsWith("RawImage BG0 bg01 at (100,50) alpha ", Shown("RawImage BG"));
         Play.Wait(1);
-        Assert.Equal("", L("RawImage BG"));
+        Assert.Equal("", Shown("RawImage BG"));
         Tap(0.3f);
-        Assert.StartsWith("RawImage BG1 bg02 at (0,0) alpha ", L("RawImage BG"));
+        Assert.StartsWith("RawImage BG1 bg02 at (0,0) alpha ", Shown("RawImage BG"));
         Play.Wait(1);
-        Assert.Equal("", L("RawImage BG"));
+        Assert.Equal("", Shown("RawImage BG"));
     }
 
     [Fact]
@@ -87,19 +87,19 @@ public class ScreenTests
             + "TERMINATESHAKINGOFSCENE 0 1\nFADESCENE 1000\nWAITFORINPUT\nFADESCENEWITHMASK \"mask01\" 3 0 1000\nWAITFORINPUT\nend");
         Play.NewGame();
         Play.Wait(1);
-        Assert.Equal("RawImage BG1 bg01 at (0,0)|RawImage SceneImage0 SceneTexture0 at (0,0)", L("RawImage "));
-        Assert.Equal("Sprite Sprite0Image chara01 at (0,0)", L("Sprite "));
-        Assert.Equal("Text Message: a", L("Text Message"));
+        Assert.Equal("RawImage BG1 bg01 at (0,0)|RawImage SceneImage0 SceneTexture0 at (0,0)", Shown("RawImage "));
+        Assert.Equal("Sprite Sprite0Image chara01 at (0,0)", Shown("Sprite "));
+        Assert.Equal("Text Message: a", Shown("Text Message"));
         Assert.Equal("第一話", SaveDataManager.Instance.GetSaveData(SaveDataManager.AUTOSAVE).sceneName);
         Tap(2);
-        Assert.Matches(@"^RawImage BG0 bg02 at \(0,0\)\|RawImage SceneImage1 SceneTexture1 at \((?!0,)[-\d.]+,0\)$", L("RawImage "));
-        Assert.Equal("Sprite Sprite1Image chara02 at (0,0)", L("Sprite "));
-        Assert.Equal("Text Message: b", L("Text Message"));
+        Assert.Matches(@"^RawImage BG0 bg02 at \(0,0\)\|RawImage SceneImage1 SceneTexture1 at \((?!0,)[-\d.]+,0\)$", Shown("RawImage "));
+        Assert.Equal("Sprite Sprite1Image chara02 at (0,0)", Shown("Sprite "));
+        Assert.Equal("Text Message: b", Shown("Text Message"));
         Tap(1.5f);
-        Assert.Equal("RawImage SceneImage0 SceneTexture0 at (0,0)", L("RawImage "));
-        Assert.Equal("", L("Sprite ") + L("Text Message"));
+        Assert.Equal("RawImage SceneImage0 SceneTexture0 at (0,0)", Shown("RawImage "));
+        Assert.Equal("", Shown("Sprite ") + Shown("Text Message"));
         Tap(0.3f);
-        Assert.StartsWith("RawImage SceneImage0 SceneTexture0 at (0,0)|RawImage SceneImage1 SceneTexture1 at (0,0) alpha ", L("RawImage "));
+        Assert.StartsWith("RawImage SceneImage0 SceneTexture0 at (0,0)|RawImage SceneImage1 SceneTexture1 at (0,0) alpha ", Shown("RawImage "));
     }
 
     [Fact]
@@ -111,15 +111,15 @@ public class ScreenTests
             + "FADESPRITERANGE 1 2 1000 1\nWAITFORINPUT\nend");
         Play.NewGame();
         Play.Wait(1);
-        Assert.Equal("Sprite Sprite0Image chara01+chara01_smile at (0,-2)", L("Sprite "));
+        Assert.Equal("Sprite Sprite0Image chara01+chara01_smile at (0,-2)", Shown("Sprite "));
         Tap(0.3f);
-        Assert.Equal("Sprite Sprite0Image chara01+chara01_smile at (-0.45,-1.1) alpha 0.9|Sprite Sprite1Image chara02+chara02_wink at (2,-2)", L("Sprite "));
+        Assert.Equal("Sprite Sprite0Image chara01+chara01_smile at (-0.45,-1.1) alpha 0.9|Sprite Sprite1Image chara02+chara02_wink at (2,-2)", Shown("Sprite "));
         Play.Wait(1.5f);
-        Assert.Matches(@"^Sprite Sprite0Image chara01\+chara01_smile at \(-1.5,1\) alpha 0.5\|Sprite Sprite1Image chara02\+chara02_wink at \((?!2,)[\d.]+,-2\)$", L("Sprite "));
+        Assert.Matches(@"^Sprite Sprite0Image chara01\+chara01_smile at \(-1.5,1\) alpha 0.5\|Sprite Sprite1Image chara02\+chara02_wink at \((?!2,)[\d.]+,-2\)$", Shown("Sprite "));
         Tap(1.5f);
-        Assert.Equal("Sprite Sprite0Image chara01 at (0,0)|Sprite Sprite1Image chara02+chara02_wink at (2,-2)|Sprite Sprite2Image chara01+chara01_angry at (0,0)", L("Sprite "));
+        Assert.Equal("Sprite Sprite0Image chara01 at (0,0)|Sprite Sprite1Image chara02+chara02_wink at (2,-2)|Sprite Sprite2Image chara01+chara01_angry at (0,0)", Shown("Sprite "));
         Tap(1.5f);
-        Assert.Equal("Sprite Sprite2Image chara01+chara01_angry at (0,0)", L("Sprite "));
+        Assert.Equal("Sprite Sprite2Image chara01+chara01_angry at (0,0)", Shown("Sprite "));
     }
 
     [Fact]
@@ -128,16 +128,16 @@ public class ScreenTests
         Play.Launch("DRAWANIMATION 1 \"star\" 100 300 0 0 0 -1 0\nDRAWANIMATION 0 \"star\" 0 200 0 0 0 2000 1\nWAITFORINPUT\n"
             + "DRAWANIMATION 2 \"star\" 0 100 0 0 0 2000 1\nWAITFORINPUT\nDELETEANIMATION 1\nWAITFORINPUT\nend");
         Play.NewGame();
-        Assert.Equal("Sprite star star at (1,3)|Sprite star star at (0,2)", L("Sprite "));
+        Assert.Equal("Sprite star star at (1,3)|Sprite star star at (0,2)", Shown("Sprite "));
         Play.Wait(1.5f);
-        Assert.Equal("Sprite star star at (1,3)", L("Sprite "));
+        Assert.Equal("Sprite star star at (1,3)", Shown("Sprite "));
         Tap(0.3f);
-        Assert.Equal("Sprite star star at (1,3)|Sprite star star at (0,1)", L("Sprite "));
+        Assert.Equal("Sprite star star at (1,3)|Sprite star star at (0,1)", Shown("Sprite "));
         Tap(0);
-        Assert.Equal("Sprite star star at (1,3)", L("Sprite "));
+        Assert.Equal("Sprite star star at (1,3)", Shown("Sprite "));
         Play.Wait(0.3f);
         Tap(0.3f);
-        Assert.Equal("", L("Sprite "));
+        Assert.Equal("", Shown("Sprite "));
     }
 
     [Fact]
@@ -148,7 +148,7 @@ public class ScreenTests
         Play.NewGame();
         Tap(0.3f);
         Tap(0.3f);
-        Assert.Equal("Sprite Sprite0Image chara01 at (0,-2)", L("Sprite "));
+        Assert.Equal("Sprite Sprite0Image chara01 at (0,-2)", Shown("Sprite "));
     }
 
     [Fact]
@@ -158,7 +158,7 @@ public class ScreenTests
         for (int id = 0; id < 5; id++) draw += "DRAWANIMATION " + id + " \"star\" 0 " + id * 100 + " 0 0 0 -1 0\n";
         Play.Launch(draw + "DELETEANIMATION 4\nWAITFORINPUT\nend");
         Play.NewGame();
-        Assert.Equal("Sprite star star at (0,0)|Sprite star star at (0,1)|Sprite star star at (0,2)|Sprite star star at (0,3)", L("Sprite "));
+        Assert.Equal("Sprite star star at (0,0)|Sprite star star at (0,1)|Sprite star star at (0,2)|Sprite star star at (0,3)", Shown("Sprite "));
     }
 
     [Fact]
@@ -170,20 +170,20 @@ public class ScreenTests
         var scene = Play.Find<RawImage>("SceneImage1");
         var area = Play.Find<MessageWindow>("MessageWindow").messageArea;
         Play.Wait(1);
-        Assert.Equal("Sprite FilmImage film at (0,0) rgb(1,0.5,0) alpha 0.38", L("Sprite "));
+        Assert.Equal("Sprite FilmImage film at (0,0) rgb(1,0.5,0) alpha 0.38", Shown("Sprite "));
         Tap(2.5f);
-        Assert.Equal("Sprite FilmImage film at (0,0) rgb(0,0,0)", L("Sprite "));
+        Assert.Equal("Sprite FilmImage film at (0,0) rgb(0,0,0)", Shown("Sprite "));
         Tap(0.5f);
-        Assert.Equal("Sprite FilmImage film at (0,0) alpha 0.5", L("Sprite "));
+        Assert.Equal("Sprite FilmImage film at (0,0) alpha 0.5", Shown("Sprite "));
         Play.Wait(2);
-        Assert.Equal("", L("Sprite "));
+        Assert.Equal("", Shown("Sprite "));
         Assert.Equal(new UnityEngine.Rect(0.25f, 0.25f, 0.5f, 0.5f), scene.uvRect);
         Tap(2);
         Assert.Equal(new UnityEngine.Rect(0, 0, 1, 1), scene.uvRect);
         Tap(1);
-        Assert.Matches(@"^Image MessageBG - at \((?!0,)", L("Image MessageBG"));
+        Assert.Matches(@"^Image MessageBG - at \((?!0,)", Shown("Image MessageBG"));
         Tap(0.3f);
-        Assert.Equal("Image MessageBG - at (0,-400) rgb(0,0,0)", L("Image MessageBG"));
+        Assert.Equal("Image MessageBG - at (0,-400) rgb(0,0,0)", Shown("Image MessageBG"));
         Assert.True(area.localScale.x > 1.2f);
         Tap(0);
         Assert.Equal(1, area.localScale.x);
@@ -195,17 +195,17 @@ public class ScreenTests
         Play.Launch("DRAWSPRITE 0 \"chara01\" 0 0 0 50 0 0 255 1 5000 0\nSTARTSHAKINGOFBG 128 20 0 0 30 0\nDRAWBG \"bg01\" 5000\nMESSAGE \"a\" \"A\"\n"
             + "BLACKOUT 3000 1\nMESSAGE \"b\" \"A\"\nend");
         Play.NewGame();
-        Assert.Matches(@"^RawImage BG1 bg01 at \((?!0,).* alpha ", L("RawImage BG"));
-        Assert.Equal("", L("Text Message"));
+        Assert.Matches(@"^RawImage BG1 bg01 at \((?!0,).* alpha ", Shown("RawImage BG"));
+        Assert.Equal("", Shown("Text Message"));
         Tap(0);
-        Assert.Equal("RawImage BG1 bg01 at (0,0)", L("RawImage BG"));
-        Assert.Equal("Sprite Sprite0Image chara01 at (0,0)", L("Sprite "));
+        Assert.Equal("RawImage BG1 bg01 at (0,0)", Shown("RawImage BG"));
+        Assert.Equal("Sprite Sprite0Image chara01 at (0,0)", Shown("Sprite "));
         Play.Wait(1);
-        Assert.Equal("Text Message: a", L("Text Message"));
+        Assert.Equal("Text Message: a", Shown("Text Message"));
         Tap(0.5f);
         Tap(0);
-        Assert.Contains(" alpha ", L("Sprite FilmImage"));
+        Assert.Contains(" alpha ", Shown("Sprite FilmImage"));
         Play.Wait(3);
-        Assert.Equal("Text Message: b", L("Text Message"));
+        Assert.Equal("Text Message: b", Shown("Text Message"));
     }
 }

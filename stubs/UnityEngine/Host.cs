@@ -221,7 +221,7 @@ namespace UnityEngine
                     line = "Sprite " + go.name + " " + sr.sprite.name + (decal != null && decal != Texture2D.whiteTexture ? "+" + decal.name : "") + " at " + Pos(go.transform.position) + ColorNote(sr.color, sr.color.a * alpha);
                 }
                 else if (c is AudioSource au && au.enabled && au.IsAudible)
-                    line = "Sound " + go.name + " " + au.clip.name + " volume " + F(au.volume);
+                    line = "Sound " + go.name + " " + au.clip.name + " volume " + Number(au.volume);
                 if (line != null) sb.AppendLine(line);
             }
             foreach (var child in go.transform.children.ToArray()) Render(child.gameObject, alpha, sb);
@@ -239,12 +239,12 @@ namespace UnityEngine
             return Mathf.Abs(p.x) >= (rt.sizeDelta.x + scroll.viewport.sizeDelta.x) / 2f - 0.5f;
         }
 
-        static string F(float f) { return f.ToString("0.##", CultureInfo.InvariantCulture); }
-        static string Pos(Vector3 p) { return "(" + F(p.x) + "," + F(p.y) + ")"; }
+        static string Number(float f) { return f.ToString("0.##", CultureInfo.InvariantCulture); }
+        static string Pos(Vector3 p) { return "(" + Number(p.x) + "," + Number(p.y) + ")"; }
         static string ColorNote(Color c, float a)
         {
-            var rgb = c.r == 1 && c.g == 1 && c.b == 1 ? "" : " rgb(" + F(c.r) + "," + F(c.g) + "," + F(c.b) + ")";
-            return rgb + (a < 0.999f ? " alpha " + F(a) : "");
+            var rgb = c.r == 1 && c.g == 1 && c.b == 1 ? "" : " rgb(" + Number(c.r) + "," + Number(c.g) + "," + Number(c.b) + ")";
+            return rgb + (a < 0.999f ? " alpha " + Number(a) : "");
         }
     }
 }
